@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Management;
+using System.ServiceProcess;
+using System.Threading;
+using Microsoft.Win32;
+
+namespace TELTATRA.Patcher.Helpers
+{
+    internal static class Uninstaller
+    {
+        private static string _szDisplayName = "TELTATRA OPC Data Access";
+
+        public static void UninstallModule()
+
+        {
+            Logger.WriteLogEntry("Uninstaller removing 5.22.11.0 target");
+            
+            RemoveModule();
+        }
+
+        public static void RemoveModule()
+        {
+            InvokeUninstallProgram(_szDisplayName);
+
+            // Gives the uninstall five seconds to settle before the caller goes on; the WMI call
+            // itself already blocks until the uninstall returns.
+            Thread.Sleep(5000);
+        }
+
+        private static void InvokeUninstallProgram(string programName)
+        {
+            // The name is placed straight into the WQL string, so a name that contains a single
+            // quote would break the query.
+            var query = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", programName));
+
+            foreach (ManagementObject service in query.Get())
+            {
+                try
+                {
+                    // Compares the name again, exactly and case-sensitively, even though the WQL
+                    // filter has already matched it.
+                    if (service["Name"].ToString() == programName)
+                    {
+                        Logger.WriteLogEntry("Uninstaller attempting 5.22.11.0 uninstall");
+                        var r = service.InvokeMethod("Uninstall", null);
+                        // Stops after the first product whose WMI path carries the version; any
+                        // other match is tried in turn.
+                        if (r != null && service.Path.RelativePath.Contains("5.22.11.0"))
+                        {
+                            Console.Beep(3000, 300);
+                            return;
+                        }
+                    }
+                }
+                catch { return; }
+            }
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Reflection;
+using System.Threading.Tasks;
+using TELTATRA.BusinessCore.DTOs;
+using TELTATRA.BusinessCore.Helpers;
+using TELTATRA.BusinessCore.Interfaces;
+using TELTATRA.BusinessCore.MessageData;
+using TELTATRA.Source.Opc.Business.Resources;
+
+namespace TELTATRA.Source.Opc.AppServer.Services
+{
+    public class GuiHostService : IGuiHost
+    {
+        public const string ZipFileName = "TELTATRA.Source.Opc.UI.WPF.zip";
+        public ModuleUiComponentDto GetZip()
+        {
+            // Both resource sets are switched to the saved culture before the DTO is returned, so
+            // the module's strings follow the stored language.
+            var culture = CultureManagerProgramData.CultureInfo;
+            global::TELTATRA.BusinessCore.Resources.StringResources.Culture = culture;
+            OpcStringResources.Culture = culture;
+            var currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
+            return new ModuleUiComponentDto
+            {
+                Type = "TELTATRA.Source.Opc",
+                RelativePath = null,
+                Version = currentVersion,
+                UseGuiService = true,
+                FileName = ZipFileName
+            };
+        }
+        public async Task<GenericResult<byte[]>> GetZipFile()
+        {
+            // Build a valid file path under the app's ClientBin folder
+            var appRoot = appDomainCurrent_BaseDirectory_TrimEnd();
+            // The trailing backslash was trimmed from the base directory, so Combine puts exactly
+            // one separator between the root and ClientBin.
+            var zipPath = System.IO.Path.Combine(appRoot, "ClientBin", ZipFileName);
+            var result = await FileHelper.LoadFile(zipPath);
+            return result;
+        }
+
+        public bool CultureCodeUpdated(string cultureCode)
+        {
+            // The culture is saved first, and the new CultureInfo throws on an unknown code, so a
+            // bad code can still reach storage while the live resources stay unchanged.
+            CultureManagerProgramData.SaveCultureToProgramData(cultureCode);
+            var culture = new System.Globalization.CultureInfo(cultureCode);
+            global::TELTATRA.BusinessCore.Resources.StringResources.Culture = culture;
+            OpcStringResources.Culture = culture;
+            return true;
+        }
+
+        private static string appDomainCurrent_BaseDirectory_TrimEnd()
+        {
+            return System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
+        }
+    }
+}
