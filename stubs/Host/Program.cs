@@ -16,6 +16,7 @@ namespace TELTATRA.Stubs.Host
         private static void Main()
         {
             using (OpcServers.Start())
+            using (Core.Start(Dispatcher.Open(), Reporting.Open()))
             {
                 Console.WriteLine("Commands: " + string.Join(", ", Commands.Keys) + ", quit");
                 for (string line; (line = Console.ReadLine()) != null;)
