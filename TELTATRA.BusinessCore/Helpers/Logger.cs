@@ -75,6 +75,8 @@ namespace TELTATRA.BusinessCore.Helpers
             Write(logType.ToString(), code, (text == null ? "" : text + Environment.NewLine) + exception);
         }
 
+        public static void LogException(Exception exception, string message) => LogException(exception, LogType.Error, 0, message);
+
         public static void AddToRedactedList(string value)
         {
             if (!string.IsNullOrEmpty(value))
