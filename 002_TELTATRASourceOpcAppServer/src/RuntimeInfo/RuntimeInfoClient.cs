@@ -37,7 +37,7 @@ namespace TELTATRA.Source.Opc.AppServer.RuntimeInfo {
 
             if (State == System.ServiceModel.CommunicationState.Faulted)
             {
-                BusinessCore.Helpers.Logger.Log(BusinessCore.Enumerations.LogType.Warning, 0, GetType().FullName + " is being disposed of in the faulted state");
+                BusinessCore.Helpers.Logger.Log(BusinessCore.Helpers.LogType.Warning, 0, GetType().FullName + " is being disposed of in the faulted state");
                 Abort();
             }
             else
@@ -48,7 +48,7 @@ namespace TELTATRA.Source.Opc.AppServer.RuntimeInfo {
                 }
                 catch (System.Exception e)
                 {
-                    BusinessCore.Helpers.Logger.LogException(e, BusinessCore.Enumerations.LogType.Error);
+                    BusinessCore.Helpers.Logger.LogException(e, BusinessCore.Helpers.LogType.Error);
                     Abort();
                 }
             }

@@ -57,7 +57,7 @@ namespace TELTATRA.Source.Opc.AppServer.Services
         {
             // Succeeded folds every invoked runtime into one flag, so a single false triggers the
             // restart warning.
-            bool success = (await Invoker<IRuntimeInfo, RuntimeInfoClient>.TryInvokeAllAsync(service => service.RefreshServiceCacheAsync(), new ModuleInformation(ModuleInfo.System, "OPC", "", ""))).Succeeded;
+            bool success = (await Invoker<RuntimeInfo.IRuntimeInfo, RuntimeInfoClient>.TryInvokeAllAsync(service => service.RefreshServiceCacheAsync(), new ModuleInformation(ModuleInfo.System, "OPC", "", ""))).Succeeded;
             if (!success)
             {
                 Logger.Log(LogType.Warning, LogCodes.System, $"Unable to inform runtime of service endpoint cache update. The runtime must be restarted for changes to take effect.");

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using Csla;
+using Csla.Rules.CommonRules;
+using TELTATRA.BusinessCore.Business;
+using TELTATRA.BusinessCore.Interfaces;
+using TELTATRA.Source.Opc.Business.Enumerations;
+
+namespace TELTATRA.Source.Opc.Business.Sources
+{
+    /// <summary>
+    /// A source as the runtime reads it: how to connect to its OPC server, its heartbeat, its
+    /// watchdogs and its health alarms.
+    /// </summary>
+    public interface ISourceEdit : IWin911BusinessObject
+    {
+        Guid Id { get; }
+
+        string Name { get; }
+
+        string ServerAddress { get; }
+
+        AuthenticationTypes Authentication { get; }
+
+        string Username { get; }
+
+        string Password { get; }
+
+        string FileName { get; }
+
+        EndpointSelectionPolicyTypes EndpointSelectionPolicy { get; }
+
+        string Machine { get; }
+
+        bool IsUAServer { get; }
+
+        bool EnableHeartbeat { get; }
+
+        string HeartbeatItemName { get; }
+
+        int WriteInterval { get; }
+
+        bool MessageSecurityPreference { get; }
+
+        bool RejectObsoleteSecurityPolicies { get; }
+
+        bool RequireAuthentication { get; }
+
+        bool RequireConfidentiality { get; }
+
+        bool RequireIntegrity { get; }
+
+        bool OnlyGoodQuality { get; }
+
+        IEnumerable<IWatchdogEdit> WatchdogCollection { get; }
+
+        IEnumerable<IHealthAlarmEdit> HealthAlarmCollection { get; }
+    }
+
+    /// <summary>
+    /// The stored properties of a source (SourceEntity) with their rules; the heartbeat is written
+    /// every second unless set otherwise.
+    /// </summary>
+    [Serializable]
+    public abstract class SourceBase<T> : Win911BusinessBase<T> where T : SourceBase<T>
+    {
+        public static readonly PropertyInfo<string> NameProperty = RegisterProperty<string>(c => c.Name);
+        public static readonly PropertyInfo<string> DescriptionProperty = RegisterProperty<string>(c => c.Description);
+        public static readonly PropertyInfo<string> ServerAddressProperty = RegisterProperty<string>(c => c.ServerAddress);
+        public static readonly PropertyInfo<AuthenticationTypes> AuthenticationProperty = RegisterProperty<AuthenticationTypes>(c => c.Authentication);
+        public static readonly PropertyInfo<string> UsernameProperty = RegisterProperty<string>(c => c.Username);
+        public static readonly PropertyInfo<string> PasswordProperty = RegisterProperty<string>(c => c.Password);
+        public static readonly PropertyInfo<string> FileNameProperty = RegisterProperty<string>(c => c.FileName);
+        public static readonly PropertyInfo<EndpointSelectionPolicyTypes> EndpointSelectionPolicyProperty = RegisterProperty<EndpointSelectionPolicyTypes>(c => c.EndpointSelectionPolicy);
+        public static readonly PropertyInfo<string> MachineProperty = RegisterProperty<string>(c => c.Machine);
+        public static readonly PropertyInfo<bool> IsUAServerProperty = RegisterProperty<bool>(c => c.IsUAServer);
+        public static readonly PropertyInfo<bool> IsLocalServerProperty = RegisterProperty<bool>(c => c.IsLocalServer);
+        public static readonly PropertyInfo<bool> EnableHeartbeatProperty = RegisterProperty<bool>(c => c.EnableHeartbeat);
+        public static readonly PropertyInfo<string> HeartbeatItemNameProperty = RegisterProperty<string>(c => c.HeartbeatItemName);
+        public static readonly PropertyInfo<int> WriteIntervalProperty = RegisterProperty<int>(c => c.WriteInterval, defaultValue: 1);
+        public static readonly PropertyInfo<bool> MessageSecurityPreferenceProperty = RegisterProperty<bool>(c => c.MessageSecurityPreference);
+        public static readonly PropertyInfo<bool> RejectObsoleteSecurityPoliciesProperty = RegisterProperty<bool>(c => c.RejectObsoleteSecurityPolicies);
+        public static readonly PropertyInfo<bool> RequireAuthenticationProperty = RegisterProperty<bool>(c => c.RequireAuthentication);
+        public static readonly PropertyInfo<bool> RequireConfidentialityProperty = RegisterProperty<bool>(c => c.RequireConfidentiality);
+        public static readonly PropertyInfo<bool> RequireIntegrityProperty = RegisterProperty<bool>(c => c.RequireIntegrity);
+        public static readonly PropertyInfo<bool> OnlyGoodQualityProperty = RegisterProperty<bool>(c => c.OnlyGoodQuality);
+
+        public string Name { get => GetProperty(NameProperty); set => SetProperty(NameProperty, value); }
+        public string Description { get => GetProperty(DescriptionProperty); set => SetProperty(DescriptionProperty, value); }
+        public string ServerAddress { get => GetProperty(ServerAddressProperty); set => SetProperty(ServerAddressProperty, value); }
+        public AuthenticationTypes Authentication { get => GetProperty(AuthenticationProperty); set => SetProperty(AuthenticationProperty, value); }
+        public string Username { get => GetProperty(UsernameProperty); set => SetProperty(UsernameProperty, value); }
+        public string Password { get => GetProperty(PasswordProperty); set => SetProperty(PasswordProperty, value); }
+        public string FileName { get => GetProperty(FileNameProperty); set => SetProperty(FileNameProperty, value); }
+        public EndpointSelectionPolicyTypes EndpointSelectionPolicy { get => GetProperty(EndpointSelectionPolicyProperty); set => SetProperty(EndpointSelectionPolicyProperty, value); }
+        public string Machine { get => GetProperty(MachineProperty); set => SetProperty(MachineProperty, value); }
+        public bool IsUAServer { get => GetProperty(IsUAServerProperty); set => SetProperty(IsUAServerProperty, value); }
+        public bool IsLocalServer { get => GetProperty(IsLocalServerProperty); set => SetProperty(IsLocalServerProperty, value); }
+        public bool EnableHeartbeat { get => GetProperty(EnableHeartbeatProperty); set => SetProperty(EnableHeartbeatProperty, value); }
+        public string HeartbeatItemName { get => GetProperty(HeartbeatItemNameProperty); set => SetProperty(HeartbeatItemNameProperty, value); }
+        public int WriteInterval { get => GetProperty(WriteIntervalProperty); set => SetProperty(WriteIntervalProperty, value); }
+        public bool MessageSecurityPreference { get => GetProperty(MessageSecurityPreferenceProperty); set => SetProperty(MessageSecurityPreferenceProperty, value); }
+        public bool RejectObsoleteSecurityPolicies { get => GetProperty(RejectObsoleteSecurityPoliciesProperty); set => SetProperty(RejectObsoleteSecurityPoliciesProperty, value); }
+        public bool RequireAuthentication { get => GetProperty(RequireAuthenticationProperty); set => SetProperty(RequireAuthenticationProperty, value); }
+        public bool RequireConfidentiality { get => GetProperty(RequireConfidentialityProperty); set => SetProperty(RequireConfidentialityProperty, value); }
+        public bool RequireIntegrity { get => GetProperty(RequireIntegrityProperty); set => SetProperty(RequireIntegrityProperty, value); }
+        public bool OnlyGoodQuality { get => GetProperty(OnlyGoodQualityProperty); set => SetProperty(OnlyGoodQualityProperty, value); }
+
+        protected override void AddBusinessRules()
+        {
+            BusinessRules.AddRule(new Required(ServerAddressProperty));
+            BusinessRules.AddMaxLength(NameProperty, DescriptionProperty, ServerAddressProperty, UsernameProperty, PasswordProperty, FileNameProperty, MachineProperty, HeartbeatItemNameProperty);
+        }
+    }
+
+    /// <summary>
+    /// A source as it is edited and stored (SourceEditDal checks the licence).
+    /// </summary>
+    [Serializable]
+    public class SourceEdit : SourceBase<SourceEdit>
+    {
+    }
+
+    [Serializable]
+    public class SourceEditCollection : Win911BusinessListBase<SourceEditCollection, SourceEdit>
+    {
+    }
+
+    /// <summary>
+    /// A source as the runtime loads it, with its watchdogs and health alarms; never stored.
+    /// </summary>
+    [Serializable]
+    public class SourceView : SourceBase<SourceView>, ISourceEdit
+    {
+        public static readonly PropertyInfo<WatchdogEditCollection> WatchdogCollectionProperty = RegisterProperty<WatchdogEditCollection>(c => c.WatchdogCollection);
+        public static readonly PropertyInfo<HealthAlarmEditCollection> HealthAlarmCollectionProperty = RegisterProperty<HealthAlarmEditCollection>(c => c.HealthAlarmCollection);
+
+        public IEnumerable<IWatchdogEdit> WatchdogCollection => GetProperty(WatchdogCollectionProperty);
+
+        public IEnumerable<IHealthAlarmEdit> HealthAlarmCollection => GetProperty(HealthAlarmCollectionProperty);
+
+        protected override void FetchChildren()
+        {
+            LoadProperty(WatchdogCollectionProperty, DataPortal.FetchChild<WatchdogEditCollection>(Id));
+            LoadProperty(HealthAlarmCollectionProperty, DataPortal.FetchChild<HealthAlarmEditCollection>(Id));
+        }
+    }
+
+    [Serializable]
+    public class SourceViewCollection : Win911ReadOnlyListBase<SourceViewCollection, SourceView>
+    {
+    }
+}
