@@ -112,19 +112,19 @@ namespace TELTATRA.BusinessCore.Business
             FetchChildren();
         }
 
-        protected void DataPortal_Insert()
+        protected virtual void DataPortal_Insert()
         {
             Dal.Insert((T)this);
             FieldManager.UpdateChildren(this);
         }
 
-        protected void DataPortal_Update()
+        protected virtual void DataPortal_Update()
         {
             Dal.Update((T)this);
             FieldManager.UpdateChildren(this);
         }
 
-        protected void DataPortal_DeleteSelf()
+        protected virtual void DataPortal_DeleteSelf()
         {
             Dal.Delete(Id);
         }

@@ -44,7 +44,7 @@ namespace TELTATRA.BusinessCore.Business
 
         protected void DataPortal_Fetch(SearchCriteria.SearchCriteria criteria) => Fill(Dal.Search(criteria));
 
-        protected void DataPortal_Update() => Child_Update();
+        protected virtual void DataPortal_Update() => Child_Update();
 
         protected void Child_Fetch(Guid parentId)
         {

@@ -13,6 +13,7 @@ using TELTATRA.BusinessCore.SearchCriteria;
 using TELTATRA.Source.Opc.Business.AssociationObjects;
 using TELTATRA.Source.Opc.Business.Enumerations;
 using TELTATRA.Source.Opc.Business.Interfaces;
+using TELTATRA.Source.Opc.Business.ConfigurationClient;
 
 namespace TELTATRA.Source.Opc.Business.Items
 {
@@ -108,6 +109,35 @@ namespace TELTATRA.Source.Opc.Business.Items
     [Serializable]
     public class ItemEdit : Win911BusinessBase<ItemEdit>, IItemEdit
     {
+        // An item saved on its own tells the runtime; items saved in their list are told of by
+        // the list.
+        protected override void DataPortal_Insert()
+        {
+            base.DataPortal_Insert();
+            if (!IsChild)
+            {
+                RuntimeNotifier.Inform(c => c.InformItemsUpdated(ParentId));
+            }
+        }
+
+        protected override void DataPortal_Update()
+        {
+            base.DataPortal_Update();
+            if (!IsChild)
+            {
+                RuntimeNotifier.Inform(c => c.InformItemsUpdated(ParentId));
+            }
+        }
+
+        protected override void DataPortal_DeleteSelf()
+        {
+            base.DataPortal_DeleteSelf();
+            if (!IsChild)
+            {
+                RuntimeNotifier.Inform(c => c.InformItemDeleted(Id, ParentId));
+            }
+        }
+
         public static readonly PropertyInfo<Guid> ParentIdProperty = RegisterProperty<Guid>(c => c.ParentId);
         public static readonly PropertyInfo<string> NameProperty = RegisterProperty<string>(c => c.Name);
         public static readonly PropertyInfo<string> ItemIdProperty = RegisterProperty<string>(c => c.ItemId);
@@ -194,6 +224,20 @@ namespace TELTATRA.Source.Opc.Business.Items
     [Serializable]
     public class ItemEditCollection : Win911BusinessListBase<ItemEditCollection, ItemEdit>
     {
+        protected override void DataPortal_Update()
+        {
+            var deleted = DeletedList.Where(i => !i.IsNew).Select(i => new { i.Id, i.ParentId }).ToList();
+            base.DataPortal_Update();
+            foreach (var item in deleted)
+            {
+                RuntimeNotifier.Inform(c => c.InformItemDeleted(item.Id, item.ParentId));
+            }
+
+            foreach (var sourceId in this.Select(i => i.ParentId).Distinct())
+            {
+                RuntimeNotifier.Inform(c => c.InformItemsUpdated(sourceId));
+            }
+        }
     }
 
     /// <summary>

@@ -7,6 +7,7 @@ using TELTATRA.BusinessCore.Business;
 using TELTATRA.BusinessCore.Interfaces;
 using TELTATRA.BusinessCore.SearchCriteria;
 using TELTATRA.Source.Opc.Business.AssociationObjects;
+using TELTATRA.Source.Opc.Business.ConfigurationClient;
 
 namespace TELTATRA.Source.Opc.Business.Sources
 {
@@ -77,6 +78,24 @@ namespace TELTATRA.Source.Opc.Business.Sources
     [Serializable]
     public class WatchdogEdit : Win911BusinessBase<WatchdogEdit>, IWatchdogEdit
     {
+        protected override void DataPortal_Insert()
+        {
+            base.DataPortal_Insert();
+            RuntimeNotifier.Inform(c => c.InformWatchdogCreated(Id, ParentId));
+        }
+
+        protected override void DataPortal_Update()
+        {
+            base.DataPortal_Update();
+            RuntimeNotifier.Inform(c => c.InformWatchdogUpdated(Id, ParentId));
+        }
+
+        protected override void DataPortal_DeleteSelf()
+        {
+            base.DataPortal_DeleteSelf();
+            RuntimeNotifier.Inform(c => c.InformWatchdogDeleted(Id, ParentId));
+        }
+
         public static readonly PropertyInfo<string> NameProperty = RegisterProperty<string>(c => c.Name);
         public static readonly PropertyInfo<Guid> ParentIdProperty = RegisterProperty<Guid>(c => c.ParentId);
         public static readonly PropertyInfo<string> ItemIdProperty = RegisterProperty<string>(c => c.ItemId);
@@ -124,6 +143,24 @@ namespace TELTATRA.Source.Opc.Business.Sources
     [Serializable]
     public class HealthAlarmEdit : Win911BusinessBase<HealthAlarmEdit>, IHealthAlarmEdit
     {
+        protected override void DataPortal_Insert()
+        {
+            base.DataPortal_Insert();
+            RuntimeNotifier.Inform(c => c.InformHealthAlarmUpdated(Id, ParentId));
+        }
+
+        protected override void DataPortal_Update()
+        {
+            base.DataPortal_Update();
+            RuntimeNotifier.Inform(c => c.InformHealthAlarmUpdated(Id, ParentId));
+        }
+
+        protected override void DataPortal_DeleteSelf()
+        {
+            base.DataPortal_DeleteSelf();
+            RuntimeNotifier.Inform(c => c.InformHealthAlarmUpdated(Id, ParentId));
+        }
+
         public static readonly PropertyInfo<string> DescriptionProperty = RegisterProperty<string>(c => c.Description);
         public static readonly PropertyInfo<Guid> NotificationPolicyIdProperty = RegisterProperty<Guid>(c => c.NotificationPolicyId);
         public static readonly PropertyInfo<Guid> ParentIdProperty = RegisterProperty<Guid>(c => c.ParentId);
@@ -161,6 +198,24 @@ namespace TELTATRA.Source.Opc.Business.Sources
     [Serializable]
     public class CommonCertificateEdit : Win911BusinessBase<CommonCertificateEdit>, ICommonCertificateEdit
     {
+        protected override void DataPortal_Insert()
+        {
+            base.DataPortal_Insert();
+            RuntimeNotifier.Inform(c => c.InformCertificateAcceptancePolicyUpdated());
+        }
+
+        protected override void DataPortal_Update()
+        {
+            base.DataPortal_Update();
+            RuntimeNotifier.Inform(c => c.InformCertificateAcceptancePolicyUpdated());
+        }
+
+        protected override void DataPortal_DeleteSelf()
+        {
+            base.DataPortal_DeleteSelf();
+            RuntimeNotifier.Inform(c => c.InformCertificateAcceptancePolicyUpdated());
+        }
+
         public static readonly PropertyInfo<bool> AcceptAnyCertificateProperty = RegisterProperty<bool>(c => c.AcceptAnyCertificate);
         public static readonly PropertyInfo<bool> AllowSha1SignedCertificatesProperty = RegisterProperty<bool>(c => c.AllowSha1SignedCertificates);
         public static readonly PropertyInfo<bool> AllowUserAcceptCertificateProperty = RegisterProperty<bool>(c => c.AllowUserAcceptCertificate);

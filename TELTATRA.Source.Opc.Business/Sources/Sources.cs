@@ -5,6 +5,7 @@ using Csla.Rules.CommonRules;
 using TELTATRA.BusinessCore.Business;
 using TELTATRA.BusinessCore.Interfaces;
 using TELTATRA.Source.Opc.Business.Enumerations;
+using TELTATRA.Source.Opc.Business.ConfigurationClient;
 
 namespace TELTATRA.Source.Opc.Business.Sources
 {
@@ -119,6 +120,23 @@ namespace TELTATRA.Source.Opc.Business.Sources
     [Serializable]
     public class SourceEdit : SourceBase<SourceEdit>
     {
+        protected override void DataPortal_Insert()
+        {
+            base.DataPortal_Insert();
+            RuntimeNotifier.Inform(c => c.InformSourceCreated(Id));
+        }
+
+        protected override void DataPortal_Update()
+        {
+            base.DataPortal_Update();
+            RuntimeNotifier.Inform(c => c.InformSourceUpdated(Id));
+        }
+
+        protected override void DataPortal_DeleteSelf()
+        {
+            base.DataPortal_DeleteSelf();
+            RuntimeNotifier.Inform(c => c.InformSourceDeleted(Id));
+        }
     }
 
     [Serializable]
