@@ -14,24 +14,24 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                     c => new
                         {
                             Id = c.Guid(nullable: false),
-                            Severity = c.Int(nullable: false),
-                            Acked = c.Boolean(nullable: false),
-                            AckComment = c.String(maxLength: 4000),
-                            Config = c.Int(nullable: false),
-                            TimeCame = c.String(maxLength: 4000),
-                            TimeCleared = c.String(maxLength: 4000),
                             Type = c.Int(nullable: false),
-                            Closed = c.Boolean(nullable: false),
-                            ExtAlarmID = c.String(maxLength: 4000),
-                            ExtAlarmGroup = c.String(maxLength: 4000),
-                            Constraint = c.String(maxLength: 4000),
-                            ShelveTime = c.String(maxLength: 4000),
-                            Active = c.Boolean(nullable: false),
-                            Name = c.String(maxLength: 4000),
+                            EnableAlarm = c.Boolean(nullable: false),
+                            AlarmConditionValue = c.String(maxLength: 4000),
+                            Operator = c.Int(nullable: false),
+                            ActiveDescription = c.String(maxLength: 4000),
+                            InactiveDescription = c.String(maxLength: 4000),
+                            Severity = c.Int(nullable: false),
+                            EnableAckSync = c.Boolean(nullable: false),
+                            AckSyncReadItemId = c.String(maxLength: 4000),
+                            AckSyncWriteItemId = c.String(maxLength: 4000),
+                            AckSyncWriteAckedValue = c.String(maxLength: 4000),
+                            AckSyncReadAckedValue = c.String(maxLength: 4000),
+                            EnableValueSubstitution = c.Boolean(nullable: false),
+                            ValueSubstitutionItemId = c.String(maxLength: 4000),
                             ParentId = c.Guid(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.ParentId);
@@ -41,13 +41,13 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                     c => new
                         {
                             Id = c.Guid(nullable: false),
-                            IsSigned = c.Boolean(nullable: false),
-                            IsEditable = c.Boolean(nullable: false),
-                            IsStatic = c.Boolean(nullable: false),
-                            Environment = c.Int(nullable: false),
-                            SignTimeDate = c.DateTime(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            AcceptAnyCertificate = c.Boolean(nullable: false),
+                            AllowSha1SignedCertificates = c.Boolean(nullable: false),
+                            AllowUserAcceptCertificate = c.Boolean(nullable: false),
+                            MinimumCertificateKeySize = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id);
             
@@ -56,14 +56,14 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                     c => new
                         {
                             Id = c.Guid(nullable: false),
-                            HealthAlarmType = c.String(maxLength: 4000),
+                            Description = c.String(maxLength: 4000),
                             NotificationPolicyId = c.Guid(nullable: false),
                             ParentId = c.Guid(nullable: false),
-                            HealthAlarmState = c.Int(nullable: false),
+                            Severity = c.Int(nullable: false),
                             IsEnabled = c.Boolean(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.NotificationPolicyId)
@@ -76,9 +76,9 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                             Id = c.Guid(nullable: false),
                             HealthAlarmId = c.Guid(nullable: false),
                             LabelId = c.Guid(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.HealthAlarmId)
@@ -90,20 +90,20 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                         {
                             Id = c.Guid(nullable: false),
                             Name = c.String(nullable: false, maxLength: 4000),
-                            FullName = c.String(nullable: false, maxLength: 4000),
-                            VarType = c.Int(nullable: false),
-                            AccessRights = c.Int(nullable: false),
+                            ItemId = c.String(nullable: false, maxLength: 4000),
                             Type = c.Int(nullable: false),
-                            ItemId = c.Guid(nullable: false),
-                            TypeName = c.String(maxLength: 4000),
-                            QualityDescription = c.String(maxLength: 4000),
-                            Timestamp = c.Time(nullable: false, precision: 7),
-                            Value = c.Double(nullable: false),
-                            QualityState = c.Int(nullable: false),
+                            BitPick = c.Int(nullable: false),
+                            BitIndex = c.Int(nullable: false),
+                            NotificationPolicyId = c.Guid(nullable: false),
+                            Description = c.String(maxLength: 4000),
+                            Units = c.String(maxLength: 4000),
+                            AlarmDelay = c.Time(nullable: false, precision: 7),
+                            DeadbandValue = c.Double(nullable: false),
+                            DeadbandOption = c.Int(nullable: false),
                             ParentId = c.Guid(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.ItemId)
@@ -116,9 +116,9 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                             Id = c.Guid(nullable: false),
                             ItemId = c.Guid(nullable: false),
                             LabelId = c.Guid(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.ItemId)
@@ -129,15 +129,15 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                     c => new
                         {
                             Id = c.Guid(nullable: false),
-                            Author = c.String(maxLength: 20),
-                            Description = c.String(maxLength: 100),
-                            Language = c.String(maxLength: 50),
-                            Requires = c.String(maxLength: 15),
-                            Version = c.String(maxLength: 100),
-                            Title = c.String(maxLength: 512),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            System = c.String(maxLength: 20),
+                            SubSystem = c.String(maxLength: 100),
+                            Type = c.String(maxLength: 50),
+                            ModuleVersion = c.String(maxLength: 15),
+                            ModuleGroupType = c.String(maxLength: 100),
+                            ModuleFriendlyName = c.String(maxLength: 512),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id);
             
@@ -147,11 +147,11 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                         {
                             Id = c.Guid(nullable: false),
                             ParentId = c.Guid(nullable: false),
-                            Name = c.String(maxLength: 100),
-                            Url = c.String(maxLength: 500),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            ContractName = c.String(maxLength: 100),
+                            Location = c.String(maxLength: 500),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.ParentId);
@@ -161,29 +161,29 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                     c => new
                         {
                             Id = c.Guid(nullable: false),
-                            ServerType = c.String(maxLength: 4000),
-                            ModuleId = c.String(maxLength: 4000),
-                            Name = c.String(nullable: false, maxLength: 4000),
-                            Watchdog = c.Int(nullable: false),
-                            WatchdogUid = c.String(maxLength: 4000),
-                            PlcType = c.String(maxLength: 4000),
-                            PlcPassword = c.String(maxLength: 4000),
-                            Timeout = c.Int(nullable: false),
-                            SpecificAuthUser = c.String(maxLength: 4000),
-                            SecurityNone = c.Boolean(nullable: false),
-                            SecuritySign = c.Boolean(nullable: false),
-                            SecuritySignAndEncrypt = c.Boolean(nullable: false),
-                            CustomItemEnumerationType = c.String(maxLength: 4000),
-                            IntervalMs = c.Int(nullable: false),
-                            AuthAnonymous = c.Boolean(nullable: false),
-                            AuthSpecific = c.Boolean(nullable: false),
-                            UseSpecificCookie = c.Boolean(nullable: false),
-                            UseCustomItemEnumeration = c.Boolean(nullable: false),
-                            AutoReconnect = c.Boolean(nullable: false),
-                            State = c.Boolean(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            Name = c.String(maxLength: 4000),
+                            Description = c.String(maxLength: 4000),
+                            ServerAddress = c.String(nullable: false, maxLength: 4000),
+                            Authentication = c.Int(nullable: false),
+                            Username = c.String(maxLength: 4000),
+                            Password = c.String(maxLength: 4000),
+                            FileName = c.String(maxLength: 4000),
+                            EndpointSelectionPolicy = c.Int(nullable: false),
+                            Machine = c.String(maxLength: 4000),
+                            IsUAServer = c.Boolean(nullable: false),
+                            IsLocalServer = c.Boolean(nullable: false),
+                            EnableHeartbeat = c.Boolean(nullable: false),
+                            HeartbeatItemName = c.String(maxLength: 4000),
+                            WriteInterval = c.Int(nullable: false),
+                            MessageSecurityPreference = c.Boolean(nullable: false),
+                            RejectObsoleteSecurityPolicies = c.Boolean(nullable: false),
+                            RequireAuthentication = c.Boolean(nullable: false),
+                            RequireConfidentiality = c.Boolean(nullable: false),
+                            RequireIntegrity = c.Boolean(nullable: false),
+                            OnlyGoodQuality = c.Boolean(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id);
             
@@ -194,16 +194,16 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                             Id = c.Guid(nullable: false),
                             Name = c.String(nullable: false, maxLength: 4000),
                             ParentId = c.Guid(nullable: false),
-                            SourceId = c.String(maxLength: 4000),
-                            AlarmType = c.Int(nullable: false),
-                            NotificationPolicyId = c.Guid(nullable: false),
                             ItemId = c.String(maxLength: 4000),
-                            TriggerValue = c.String(maxLength: 4000),
-                            Message = c.String(maxLength: 4000),
-                            Priority = c.Int(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            Timeout = c.Int(nullable: false),
+                            NotificationPolicyId = c.Guid(nullable: false),
+                            ActiveDescription = c.String(maxLength: 4000),
+                            InactiveDescription = c.String(maxLength: 4000),
+                            Description = c.String(maxLength: 4000),
+                            Severity = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.ParentId)
@@ -216,9 +216,9 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
                             Id = c.Guid(nullable: false),
                             WatchdogId = c.Guid(nullable: false),
                             LabelId = c.Guid(nullable: false),
-                            CreateTimeDate = c.DateTime(nullable: false),
-                            UpdateTimeDate = c.DateTime(nullable: false),
-                            Account = c.Int(nullable: false),
+                            CreatedDate = c.DateTime(nullable: false),
+                            LastModifiedDate = c.DateTime(nullable: false),
+                            Version = c.Int(nullable: false),
                         })
                 .PrimaryKey(t => t.Id)
                 .Index(t => t.WatchdogId)
