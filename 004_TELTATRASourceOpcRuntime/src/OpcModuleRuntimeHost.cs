@@ -47,13 +47,12 @@ namespace TELTATRA.Source.Opc.Runtime
 
         protected override void InitializeServiceHosts()
         {
-            ServiceHosts.Add(new ServiceHost(typeof(OpcSourceService)));
             ServiceHosts.Add(new ServiceHost(typeof(OpcConnectService)));
             ServiceHosts.Add(new ServiceHost(typeof(RuntimeInfoService)));
             ServiceHosts.Add(new ServiceHost(typeof(OpcSourceRuntimeService)));
             ServiceHosts.Add(new ServiceHost(typeof(OpcConfigurationService)));
             ServiceHosts.Add(new ServiceHost(typeof(CertificateService)));
-            ServiceHosts.Add(new ServiceHost(typeof(OpcPeerCoordinatorService)));
+            ServiceHosts.Add(new ServiceHost(typeof(Services.OpcPeerCoordinatorService)));
             ServiceHosts.Add(new ServiceHost(typeof(OpcBrowseService)));
             ServiceHosts.Add(new ServiceHost(typeof(ItemValueReaderService)));
 

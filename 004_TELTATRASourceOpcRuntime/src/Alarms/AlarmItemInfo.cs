@@ -6,9 +6,6 @@ using TELTATRA.BusinessCore.MessageData.Reporting;
 using TELTATRA.Source.Opc.Business;
 using TELTATRA.Source.Opc.Business.Enumerations;
 using TELTATRA.Source.Opc.Business.Items;
-using TELTATRA.Source.Opc.Business.Items.Historic;
-using TELTATRA.Source.Opc.Business.Items.Realtime;
-using TELTATRA.Source.Opc.Runtime.Historic;
 using TELTATRA.Source.Opc.Runtime.OpcUaClient;
 
 namespace TELTATRA.Source.Opc.Runtime.Alarms

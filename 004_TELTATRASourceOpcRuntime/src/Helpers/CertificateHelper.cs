@@ -13,7 +13,7 @@ using TELTATRA.Source.Opc.Business.Resources;
 using TELTATRA.Source.Opc.Runtime.Contracts;
 using OpcLabs.EasyOpc.UA;
 using OpcLabs.EasyOpc.UA.Engine;
-using LogType = TELTATRA.BusinessCore.MessageData.LogType;
+using LogType = TELTATRA.BusinessCore.Helpers.LogType;
 
 namespace TELTATRA.Source.Opc.Runtime.Helpers
 {

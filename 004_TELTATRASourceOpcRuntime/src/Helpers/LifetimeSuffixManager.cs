@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using TELTATRA.BusinessCore.DataProviders;
 using TELTATRA.BusinessCore.Discovery;
 using TELTATRA.BusinessCore.Helpers;
 using TELTATRA.BusinessCore.Interfaces;

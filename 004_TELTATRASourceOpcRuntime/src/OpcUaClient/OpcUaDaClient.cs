@@ -17,6 +17,7 @@ using TELTATRA.Source.Opc.Business.Resources;
 using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.Runtime.OpcUaClient.AlarmMapping;
 using TELTATRA.Source.Opc.Runtime.Services.Dto;
+using LogType = TELTATRA.BusinessCore.Helpers.LogType;
 
 namespace TELTATRA.Source.Opc.Runtime.OpcUaClient
 {

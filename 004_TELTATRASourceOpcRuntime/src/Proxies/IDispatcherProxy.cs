@@ -3,7 +3,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using TELTATRA.BusinessCore.Interfaces;
 using TELTATRA.BusinessCore.MessageData;
-using TELTATRA.Source.Opc.Runtime.DispatchingClient;
 
 namespace TELTATRA.Source.Opc.Runtime.Proxies
 {

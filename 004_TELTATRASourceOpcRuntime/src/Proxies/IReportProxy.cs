@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 using TELTATRA.BusinessCore.Interfaces;
 using TELTATRA.BusinessCore.MessageData;
 using TELTATRA.BusinessCore.MessageData.Reporting;
-using TELTATRA.BusinessCore.Utils;
 using TELTATRA.Source.Opc.Business.Enumerations;
-using TELTATRA.Source.Opc.Business.Models;
 using TELTATRA.Source.Opc.Runtime.ReportingRuntimeClient;
 
 namespace TELTATRA.Source.Opc.Runtime.Proxies

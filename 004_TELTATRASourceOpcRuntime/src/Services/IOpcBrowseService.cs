@@ -1,7 +1,6 @@
 using Csla.Serialization;
 using System.ServiceModel;
 using TELTATRA.Source.Opc.Business.DTOs;
-using TELTATRA.Source.Opc.Business.Models;
 
 namespace TELTATRA.Source.Opc.Runtime.Services
 {

@@ -21,7 +21,7 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
         /// bitPickOption and bitIndex let a single bit be picked from the read value.
         /// </summary>
         GenericResult<ItemValueReadResult> ReadValue(string opcItemId,
-            BitPickOption bitPickOption, int bitIndex);
+            BitPickOption bitPickOption = BitPickOption.None, int bitIndex = 0);
         GenericResult WriteValue(string opcItemId, string valueToWrite);
     }
 }

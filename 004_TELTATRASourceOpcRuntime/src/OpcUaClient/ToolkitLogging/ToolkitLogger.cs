@@ -8,6 +8,7 @@ using System.Linq;
 using TELTATRA.BusinessCore.Helpers;
 using TELTATRA.BusinessCore.Interfaces;
 using System.Text;
+using Var = TELTATRA.BusinessCore.Helpers;
 
 namespace TELTATRA.Source.Opc.Runtime.OpcUaClient.ToolkitLogging
 {
