@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
+using System.Reflection;
 using System.IO;
 using System.Linq;
 
@@ -55,7 +55,7 @@ namespace TELTATRA.BusinessCore.Helpers
         private static readonly ConcurrentDictionary<string, byte> Redacted = new ConcurrentDictionary<string, byte>();
 
         public static string LogFile { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs",
-            Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule?.FileName ?? "module") + ".log");
+            (Assembly.GetEntryAssembly()?.GetName().Name ?? "module") + ".log");
 
         public static void Log(LogType logType, int code, string message) => Write(logType.ToString(), code, message);
 

@@ -129,8 +129,11 @@ namespace TELTATRA.Source.Opc.Business.Items
             }
         }
 
+        // Its alarm details and labels are deleted with it.
         protected override void DataPortal_DeleteSelf()
         {
+            StoredChildren.Delete<AlarmDetailsEditCollection>(Id);
+            StoredChildren.Delete<ItemToLabelEditCollection>(new SearchCriterion(ItemToLabelEdit.ItemIdProperty, Id, "="));
             base.DataPortal_DeleteSelf();
             if (!IsChild)
             {

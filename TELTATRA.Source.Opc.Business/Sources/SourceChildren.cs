@@ -90,8 +90,10 @@ namespace TELTATRA.Source.Opc.Business.Sources
             RuntimeNotifier.Inform(c => c.InformWatchdogUpdated(Id, ParentId));
         }
 
+        // Its labels are deleted with it.
         protected override void DataPortal_DeleteSelf()
         {
+            StoredChildren.Delete<WatchdogToLabelEditCollection>(new SearchCriterion(WatchdogToLabelEdit.WatchdogIdProperty, Id, "="));
             base.DataPortal_DeleteSelf();
             RuntimeNotifier.Inform(c => c.InformWatchdogDeleted(Id, ParentId));
         }
@@ -155,8 +157,10 @@ namespace TELTATRA.Source.Opc.Business.Sources
             RuntimeNotifier.Inform(c => c.InformHealthAlarmUpdated(Id, ParentId));
         }
 
+        // Its labels are deleted with it.
         protected override void DataPortal_DeleteSelf()
         {
+            StoredChildren.Delete<HealthAlarmToLabelEditCollection>(new SearchCriterion(HealthAlarmToLabelEdit.HealthAlarmIdProperty, Id, "="));
             base.DataPortal_DeleteSelf();
             RuntimeNotifier.Inform(c => c.InformHealthAlarmUpdated(Id, ParentId));
         }

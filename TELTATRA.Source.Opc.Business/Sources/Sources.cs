@@ -5,6 +5,7 @@ using Csla.Rules.CommonRules;
 using TELTATRA.BusinessCore.Business;
 using TELTATRA.BusinessCore.Interfaces;
 using TELTATRA.Source.Opc.Business.Enumerations;
+using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.ConfigurationClient;
 
 namespace TELTATRA.Source.Opc.Business.Sources
@@ -132,8 +133,12 @@ namespace TELTATRA.Source.Opc.Business.Sources
             RuntimeNotifier.Inform(c => c.InformSourceUpdated(Id));
         }
 
+        // Its items, watchdogs and health alarms are deleted with it, each with its own children.
         protected override void DataPortal_DeleteSelf()
         {
+            StoredChildren.Delete<ItemEditCollection>(Id);
+            StoredChildren.Delete<WatchdogEditCollection>(Id);
+            StoredChildren.Delete<HealthAlarmEditCollection>(Id);
             base.DataPortal_DeleteSelf();
             RuntimeNotifier.Inform(c => c.InformSourceDeleted(Id));
         }
