@@ -35,7 +35,7 @@ namespace TELTATRA.BusinessCore.Discovery
                     }
 
                     var address = (string)endpoint.Attribute("address") ?? string.Empty;
-                    var location = baseAddress == null ? address : new Uri(new Uri(baseAddress.TrimEnd('/') + "/"), address).ToString();
+                    var location = baseAddress == null || address.Length == 0 ? baseAddress ?? address : new Uri(new Uri(baseAddress.TrimEnd('/') + "/"), address).ToString();
                     yield return new ServiceInformation
                     {
                         ContractName = contract,
