@@ -262,7 +262,7 @@ namespace TELTATRA.Source.Opc.Runtime
                 beforeSerializing?.Invoke(data);
                 var dcSerializer = new NetDataContractSerializer();
                 var serStream = new MemoryStream();
-                using (var writer = XmlDictionaryWriter.CreateBinaryWriter(serStream))
+                using (var writer = XmlDictionaryWriter.CreateBinaryWriter(serStream, null, null, false))
                 {
                     dcSerializer.WriteObject(writer, data);
                     writer.Flush();

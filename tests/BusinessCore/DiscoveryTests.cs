@@ -10,7 +10,7 @@ using Xunit;
 
 namespace TELTATRA.Tests.BusinessCore
 {
-    [Collection("ServiceEndpointCache")]
+    [Collection("DataPortal")]
     public class DiscoveryTests : IDisposable
     {
         private readonly List<ServiceHost> _hosts = new List<ServiceHost>();

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TELTATRA.Tests.BusinessCore
 {
-    [Collection("ServiceEndpointCache")]
+    [Collection("DataPortal")]
     public class ModuleInitializationTests
     {
         public class CoreModule : IModuleInformation

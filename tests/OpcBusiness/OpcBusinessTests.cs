@@ -76,7 +76,7 @@ namespace TELTATRA.Tests.OpcBusiness
         }
     }
 
-    [Collection("ServiceEndpointCache")]
+    [Collection("DataPortal")]
     public class CardinalityHelperTests
     {
         public class RefusingLicenseService : ILicenseService

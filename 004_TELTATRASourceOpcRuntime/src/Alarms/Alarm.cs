@@ -154,10 +154,9 @@ internal class Alarm : IAlarm, ISupportAlarmRequest, IDisposable
             IsEqualValue(clientReceivedDataDto.ItemId, AlarmConditionInfo.AckSyncReadItemId))
             return await ProcessAckSyncValueUpdate(clientReceivedDataDto);
 
-        // Bit picking applies only to threshold conditions. A failed pick drops the update without
+        // Bit picking applies to every condition of the item. A failed pick drops the update without
         // touching alarm state.
-        if ((AlarmConditionInfo.Type == AlarmDetailsType.Threshold) &&
-            (AlarmItemInfo.BitPickType != BitPickOption.Off))
+        if (AlarmItemInfo.BitPickType != BitPickOption.Off)
         {
             var result = clientReceivedDataDto.SetBitPickValue(AlarmItemInfo.BitPickType,
                 AlarmItemInfo.BitIndex);
@@ -579,9 +578,7 @@ internal class Alarm : IAlarm, ISupportAlarmRequest, IDisposable
             return isWithinFreq;
 
         if (AlarmConditionInfo.EnableValueSubstitution)
-            if ((AlarmConditionInfo.Type == AlarmDetailsType.Threshold) ||
-                (AlarmConditionInfo.Type == AlarmDetailsType.RateOfChange))
-                SubstituteValue(alarmEventClone);
+            SubstituteValue(alarmEventClone);
 
         var result = new GenericResult(false);
         if (alarmEventClone == null)
@@ -786,17 +783,18 @@ internal class Alarm : IAlarm, ISupportAlarmRequest, IDisposable
     /// </summary>
     private decimal ApplyDeadband(decimal conditionValue, decimal deadband)
     {
-        // A threshold of 50 with a band of 5 becomes 55 for Greater or GreaterEquals and 45 for
-        // Less or LessEquals. Other operators leave it as it is.
+        // A threshold of 50 with a band of 5 becomes 45 for Greater or GreaterEquals and 55 for
+        // Less or LessEquals, so an active alarm clears only once the value is back past the band.
+        // Other operators leave it as it is.
         switch (AlarmConditionInfo.Operator)
         {
             case ComparisionOperator.GreaterEquals:
             case ComparisionOperator.Greater:
-                conditionValue += deadband;
+                conditionValue -= deadband;
                 break;
             case ComparisionOperator.LessEquals:
             case ComparisionOperator.Less:
-                conditionValue -= deadband;
+                conditionValue += deadband;
                 break;
         }
         return conditionValue;
@@ -915,11 +913,11 @@ internal class Alarm : IAlarm, ISupportAlarmRequest, IDisposable
         switch (AlarmConditionInfo.Operator)
         {
             case ComparisionOperator.Greater:
-                if (serverProvidedValue < userProvidedValue) return -1;
+                if (serverProvidedValue <= userProvidedValue) return -1;
 
                 return 1;
             case ComparisionOperator.GreaterEquals:
-                if (serverProvidedValue <= userProvidedValue) return -1;
+                if (serverProvidedValue < userProvidedValue) return -1;
 
                 return 1;
             case ComparisionOperator.NotEqualsDeprecate:

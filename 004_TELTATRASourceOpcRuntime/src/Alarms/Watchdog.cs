@@ -70,10 +70,10 @@ namespace TELTATRA.Source.Opc.Runtime.Alarms
 
 			// The lifetime id is built from SourceId, BusinessObjectId and InstanceId, so these
 			// and the generator must be assigned before this call.
-			InitializeAlarmEvent(watchdog, sourceName);
-
 			// Timeout is in seconds; for example, 30 gives a due time and period of 00:00:30.
+			// It is the event's Condition.Limit, so it is set first too.
 			_timeoutLimit = System.TimeSpan.FromSeconds(watchdog.Timeout);
+			InitializeAlarmEvent(watchdog, sourceName);
 			// The countdown starts at construction, so the alarm fires if no first value arrives
 			// within the timeout.
 			_timer = new System.Threading.Timer(TimeoutCallback, state: null, _timeoutLimit, _timeoutLimit);

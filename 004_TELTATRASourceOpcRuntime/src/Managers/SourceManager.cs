@@ -421,7 +421,7 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
 
                 foreach (var configuration in configurations)
                 {
-                    CreateAndStartSource(configuration);
+                    await CreateAndStartSource(configuration);
                 }
 
                 // Compares every live connection, including ones started in earlier passes,
@@ -556,7 +556,7 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
                     return;
                 }
 
-                CreateAndStartSource(response.Result);
+                await CreateAndStartSource(response.Result);
             }
             finally
             {

@@ -273,10 +273,14 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
         {
             // Handlers are detached and the consumers stopped before the client is stopped, so no
             // new updates are queued or processed during shutdown.
-            _opcClient.OpcServerConditionChanged -= OnServerConnectionStatusChanged;
-            _opcClient.ClientReceivedData -= OnClientReceivedData;
+            // A source whose start failed has no client or channel yet.
+            if (_opcClient != null)
+            {
+                _opcClient.OpcServerConditionChanged -= OnServerConnectionStatusChanged;
+                _opcClient.ClientReceivedData -= OnClientReceivedData;
+            }
 
-            _partitionedVtqChannel.StopConsumers();
+            _partitionedVtqChannel?.StopConsumers();
             _opcClient?.Stop();
 
             //Stop all created alarms
