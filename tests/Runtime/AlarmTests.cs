@@ -251,17 +251,17 @@ namespace TELTATRA.Tests.Runtime
         [Fact]
         public async Task AlarmDelayDispatchesOnlyAConditionThatLastsThroughIt()
         {
-            using (var alarm = Level(ComparisionOperator.GreaterThan, configure: i => i.AlarmDelay = TimeSpan.FromMilliseconds(400)))
+            using (var alarm = Level(ComparisionOperator.GreaterThan, configure: i => i.AlarmDelay = TimeSpan.FromMilliseconds(1500)))
             {
                 var raised = Task.Run(() => alarm.Receive(31.0));
-                await Task.Delay(150);
+                await Task.Delay(300);
                 Assert.False(await alarm.Receive(20.0)); // during the delay: only noted
                 Assert.False(await raised);
                 Assert.Empty(alarm.Dispatcher.Events);
 
                 var start = DateTime.Now;
                 Assert.True(await Task.Run(() => alarm.Receive(32.0)));
-                Assert.True(DateTime.Now - start >= TimeSpan.FromMilliseconds(350));
+                Assert.True(DateTime.Now - start >= TimeSpan.FromMilliseconds(1400));
                 Assert.True(alarm.Dispatcher.Dispatched.Single().State.IsActive);
             }
         }
