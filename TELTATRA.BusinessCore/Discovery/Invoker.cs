@@ -114,14 +114,13 @@ namespace TELTATRA.BusinessCore.Discovery
     public static class Bindings
     {
         /// <summary>
-        /// The binding of the modules' endpoints: basic HTTP with room for large messages.
+        /// The binding of the modules' endpoints: basic HTTP (SOAP 1.1 text over HTTP) with room
+        /// for large messages. Each request has its own connection: under Mono a kept-alive
+        /// connection that the other side has dropped fails the next call.
         /// </summary>
-        public static Binding Create() => new BasicHttpBinding
-        {
-            MaxReceivedMessageSize = int.MaxValue,
-            MaxBufferSize = int.MaxValue,
-            ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max
-        };
+        public static Binding Create() => new CustomBinding(
+            new TextMessageEncodingBindingElement(MessageVersion.Soap11, System.Text.Encoding.UTF8) { ReaderQuotas = System.Xml.XmlDictionaryReaderQuotas.Max },
+            new HttpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, KeepAliveEnabled = false });
     }
 
     /// <summary>
