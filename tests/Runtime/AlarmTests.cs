@@ -95,21 +95,50 @@ namespace TELTATRA.Tests.Runtime
             }
         }
 
+        [Fact]
+        public async Task ValueOnAClassicDaServerRaisesTheItemsAlarm()
+        {
+            var space = AddressSpace.Parse("{ 'Plant': { 'Line1': { 'Temperature': { 'type': 'double', 'value': 21.5 } } } }");
+            using (var server = SimulatedOpcServer.StartDa(space, "127.0.0.1", 0, "TELTATRA.OpcSimulator.1"))
+            {
+                var (sourceId, _) = Store("TELTATRA.OpcSimulator.1", $"127.0.0.1:{server.Port}");
+                var connection = RuntimeTypes.New("SourceConnection.SourceConnection");
+                Assert.True(await RuntimeTypes.Call<bool>(connection, "Start", (await SourceView.FetchAsync(sourceId)).Result));
+                try
+                {
+                    var alarms = RuntimeTypes.Get<IDictionary>(connection, "Alarms");
+                    await RuntimeTypes.Until(() => alarms.Count == 1);
+                    var dispatcher = new RecordingDispatcher();
+                    RuntimeTypes.Set(alarms.Values.Cast<object>().Single(), "DispatcherProxy", dispatcher);
+
+                    space.Set(Temperature, 35.0);
+                    await RuntimeTypes.Until(() => dispatcher.Events.Count == 1);
+                    Assert.Equal((true, "35"), (dispatcher.Dispatched.Single().State.IsActive, dispatcher.Dispatched.Single().Vtq.Value));
+                }
+                finally
+                {
+                    await (Task)RuntimeTypes.Invoke(connection, "Stop");
+                    ((IDisposable)connection).Dispose();
+                }
+            }
+        }
+
         /// <summary>
-        /// A UA source with a Level item (Hi: above 30) and a disabled health alarm, as the README's try SQL puts it.
+        /// A source with a Level item (Hi: above 30) and a disabled health alarm, as the README's try SQL puts it:
+        /// an OPC UA endpoint, or a DA ProgID on a machine.
         /// </summary>
-        private static (Guid, Guid) Store(string endpoint)
+        private static (Guid, Guid) Store(string serverAddress, string daMachine = null)
         {
             var now = DateTime.Now;
             var source = new SourceEntity
             {
-                Id = Guid.NewGuid(), Name = "UA", Description = "", ServerAddress = endpoint, Username = "", Password = "", FileName = "",
-                EndpointSelectionPolicy = EndpointSelectionPolicyTypes.ConnectUsingUrlOnly, Machine = "", IsUAServer = true, IsLocalServer = true,
+                Id = Guid.NewGuid(), Name = "UA", Description = "", ServerAddress = serverAddress, Username = "", Password = "", FileName = "",
+                EndpointSelectionPolicy = EndpointSelectionPolicyTypes.ConnectUsingUrlOnly, Machine = daMachine ?? "", IsUAServer = daMachine == null, IsLocalServer = true,
                 HeartbeatItemName = "", WriteInterval = 1, CreatedDate = now, LastModifiedDate = now, Version = 1
             };
             var item = new ItemEntity
             {
-                Id = Guid.NewGuid(), Name = "Temperature", ItemId = "ns=2;s=" + Temperature, Type = AlarmType.Level, NotificationPolicyId = Guid.NewGuid(),
+                Id = Guid.NewGuid(), Name = "Temperature", ItemId = (daMachine == null ? "ns=2;s=" : "") + Temperature, Type = AlarmType.Level, NotificationPolicyId = Guid.NewGuid(),
                 Description = "Line 1 temperature", Units = "C", ParentId = source.Id, CreatedDate = now, LastModifiedDate = now, Version = 1
             };
             using (var context = new OpcModel())
