@@ -129,10 +129,7 @@ namespace TELTATRA.Tests.Runtime
         /// </summary>
         public string Host<TService, TContract>()
         {
-            var address = WcfTestHost.FreeAddress();
-            var host = new ServiceHost(typeof(TService));
-            host.AddServiceEndpoint(typeof(TContract), Bindings.Create(), address);
-            Open(host);
+            _hosts.Add(WcfTestHost.Open<TService, TContract>(out var address));
             return address;
         }
 
