@@ -18,7 +18,8 @@ namespace Csla
         {
             Name = name;
             FriendlyName = friendlyName ?? name;
-            DefaultValue = defaultValue;
+            // An unset string reads as an empty string, as the callers expect.
+            DefaultValue = defaultValue == null && typeof(T) == typeof(string) ? (T)(object)string.Empty : defaultValue;
         }
 
         public string Name { get; }

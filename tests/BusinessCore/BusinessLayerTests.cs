@@ -96,7 +96,7 @@ namespace TELTATRA.Tests.BusinessCore
 
             var copy = RoundTrip(sample);
             Assert.Equal((sample.Id, "Pump", 500, TimeSpan.FromSeconds(5)), (copy.Id, copy.Name, copy.Severity, copy.Delay));
-            Assert.Equal(new[] { "a", null }, copy.Children.Select(c => c.Label));
+            Assert.Equal(new[] { "a", "" }, copy.Children.Select(c => c.Label));
             Assert.True(copy.IsNew && copy.IsDirty && !copy.IsValid);
             copy.Children[1].Label = "b";
             Assert.True(copy.IsValid);

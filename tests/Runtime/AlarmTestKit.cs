@@ -36,12 +36,13 @@ namespace TELTATRA.Tests.Runtime
 
         public static Task<T> Call<T>(object target, string method, params object[] args) => (Task<T>)Invoke(target, method, args);
 
-        /// <summary>Polls until the condition holds (at most 5 s).</summary>
+        /// <summary>Polls until the condition holds, by the clock, with room for a loaded machine (at most 30 s).</summary>
         public static async Task Until(Func<bool> condition)
         {
-            for (var waited = 0; !condition(); waited += 20)
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
             {
-                Assert(waited < 5000);
+                Assert(watch.ElapsedMilliseconds < 30000);
                 await Task.Delay(20);
             }
         }

@@ -8,6 +8,7 @@ using TELTATRA.BusinessCore.MessageData;
 using TELTATRA.DataCore.EF;
 using TELTATRA.Source.Opc.Business.Enumerations;
 using TELTATRA.Source.Opc.Business.Interfaces;
+using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.Resources;
 using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.DataAccess.EF;
@@ -45,7 +46,7 @@ namespace TELTATRA.Tests.Runtime
             var space = AddressSpace.Parse("{ 'Plant': { 'Line1': { 'Temperature': { 'type': 'double', 'value': 21.5 } } } }");
             using (var server = SimulatedOpcServer.StartUa(space, "opc.tcp://127.0.0.1:0/TELTATRA/OpcSimulator"))
             {
-                var (sourceId, itemId) = Store($"opc.tcp://127.0.0.1:{server.Port}/TELTATRA/OpcSimulator");
+                var (sourceId, itemId) = await Store($"opc.tcp://127.0.0.1:{server.Port}/TELTATRA/OpcSimulator");
                 var source = (await SourceView.FetchAsync(sourceId)).Result;
                 var connection = RuntimeTypes.New("SourceConnection.SourceConnection");
                 Assert.True(await RuntimeTypes.Call<bool>(connection, "Start", source));
@@ -101,7 +102,7 @@ namespace TELTATRA.Tests.Runtime
             var space = AddressSpace.Parse("{ 'Plant': { 'Line1': { 'Temperature': { 'type': 'double', 'value': 21.5 } } } }");
             using (var server = SimulatedOpcServer.StartDa(space, "127.0.0.1", 0, "TELTATRA.OpcSimulator.1"))
             {
-                var (sourceId, _) = Store("TELTATRA.OpcSimulator.1", $"127.0.0.1:{server.Port}");
+                var (sourceId, _) = await Store("TELTATRA.OpcSimulator.1", $"127.0.0.1:{server.Port}");
                 var connection = RuntimeTypes.New("SourceConnection.SourceConnection");
                 Assert.True(await RuntimeTypes.Call<bool>(connection, "Start", (await SourceView.FetchAsync(sourceId)).Result));
                 try
@@ -124,10 +125,11 @@ namespace TELTATRA.Tests.Runtime
         }
 
         /// <summary>
-        /// A source with a Level item (Hi: above 30) and a disabled health alarm, as the README's try SQL puts it:
-        /// an OPC UA endpoint, or a DA ProgID on a machine.
+        /// A source with a Level item (Hi: above 30) and a disabled health alarm: an OPC UA endpoint, or a DA ProgID on a
+        /// machine. The source is put into the database behind the licence; the item and its six alarm details are saved
+        /// through the business objects as the screens save them, their ack-sync values left unset.
         /// </summary>
-        private static (Guid, Guid) Store(string serverAddress, string daMachine = null)
+        private static async Task<(Guid, Guid)> Store(string serverAddress, string daMachine = null)
         {
             var now = DateTime.Now;
             var source = new SourceEntity
@@ -136,31 +138,28 @@ namespace TELTATRA.Tests.Runtime
                 EndpointSelectionPolicy = EndpointSelectionPolicyTypes.ConnectUsingUrlOnly, Machine = daMachine ?? "", IsUAServer = daMachine == null, IsLocalServer = true,
                 HeartbeatItemName = "", WriteInterval = 1, CreatedDate = now, LastModifiedDate = now, Version = 1
             };
-            var item = new ItemEntity
-            {
-                Id = Guid.NewGuid(), Name = "Temperature", ItemId = (daMachine == null ? "ns=2;s=" : "") + Temperature, Type = AlarmType.Level, NotificationPolicyId = Guid.NewGuid(),
-                Description = "Line 1 temperature", Units = "C", ParentId = source.Id, CreatedDate = now, LastModifiedDate = now, Version = 1
-            };
             using (var context = new OpcModel())
             {
                 context.SourceEntities.Add(source);
-                context.ItemEntities.Add(item);
-                foreach (var type in new[] { AlarmDetailsType.Boolean, AlarmDetailsType.ValueMatch, AlarmDetailsType.HiHiLevel, AlarmDetailsType.HiLevel, AlarmDetailsType.LoLevel, AlarmDetailsType.LoLoLevel })
-                {
-                    context.AlarmDetailsEntities.Add(new AlarmDetailsEntity
-                    {
-                        Id = Guid.NewGuid(), Type = type, EnableAlarm = type == AlarmDetailsType.HiLevel, AlarmConditionValue = type == AlarmDetailsType.HiLevel ? "30" : "1",
-                        Operator = ComparisionOperator.GreaterThan, ActiveDescription = "Temperature high", InactiveDescription = "Normal", Severity = 700,
-                        AckSyncReadItemId = "", AckSyncWriteItemId = "", AckSyncWriteAckedValue = "1", AckSyncReadAckedValue = "1", ValueSubstitutionItemId = "",
-                        ParentId = item.Id, CreatedDate = now, LastModifiedDate = now, Version = 1
-                    });
-                }
-
                 context.HealthAlarmEntities.Add(new HealthAlarmEntity { Id = Guid.NewGuid(), Description = "UA server unreachable", NotificationPolicyId = Guid.NewGuid(), ParentId = source.Id, Severity = 900, CreatedDate = now, LastModifiedDate = now, Version = 1 });
                 context.SaveChanges();
             }
 
-            return (source.Id, item.Id);
+            var item = (await ItemEdit.CreateAsync()).Result;
+            (item.Name, item.ItemId, item.Type, item.NotificationPolicyId, item.Description, item.Units) =
+                ("Temperature", (daMachine == null ? "ns=2;s=" : "") + Temperature, AlarmType.Level, Guid.NewGuid(), "Line 1 temperature", "C");
+            await item.LoadAlarmDetails();
+            foreach (var type in new[] { AlarmDetailsType.Boolean, AlarmDetailsType.ValueMatch, AlarmDetailsType.HiHiLevel, AlarmDetailsType.HiLevel, AlarmDetailsType.LoLevel, AlarmDetailsType.LoLoLevel })
+            {
+                var detail = item.AlarmDetails.AddNew();
+                (detail.Type, detail.EnableAlarm, detail.AlarmConditionValue, detail.Operator, detail.ActiveDescription, detail.InactiveDescription, detail.Severity) =
+                    (type, type == AlarmDetailsType.HiLevel, type == AlarmDetailsType.HiLevel ? "30" : "1", ComparisionOperator.GreaterThan, "Temperature high", "Normal", 700);
+            }
+
+            ((IManagedValues)item).LoadValue("ParentId", source.Id);
+            var saved = await item.SaveAsync();
+            Assert.True(saved.Succeeded, saved.Error);
+            return (source.Id, saved.Result.Id);
         }
     }
 

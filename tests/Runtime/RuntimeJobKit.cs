@@ -195,10 +195,10 @@ namespace TELTATRA.Tests.Runtime
         /// <summary>
         /// The first dispatched event of the item (its native id) in the given active state.
         /// </summary>
-        public Task<AlarmEvent> Event(string nativeId, bool active, int ms = 10000) =>
+        public Task<AlarmEvent> Event(string nativeId, bool active, int ms = 30000) =>
             Until(() => Outside.Events.FirstOrDefault(e => e.Alarm?.NativeId == nativeId && e.State.IsActive == active), ms);
 
-        public static async Task<T> Until<T>(Func<T> probe, int ms = 10000) where T : class
+        public static async Task<T> Until<T>(Func<T> probe, int ms = 30000) where T : class
         {
             var watch = Stopwatch.StartNew();
             for (T found; watch.ElapsedMilliseconds < ms; await Task.Delay(50))

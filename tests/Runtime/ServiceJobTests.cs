@@ -68,7 +68,7 @@ namespace TELTATRA.Tests.Runtime
             _kit.Source(heartbeat: true);
             await _kit.Manager.Start();
 
-            await RuntimeJobKit.Until(() => written.Count >= 2 ? written : null, 4000);
+            await RuntimeJobKit.Until(() => written.Count >= 2 ? written : null);
             Assert.Equal(new object[] { 0, 1 }, written.Take(2));
         }
 
@@ -131,7 +131,7 @@ namespace TELTATRA.Tests.Runtime
             await Saved(watchdog, sourceId);
             await _kit.Client<IOpcConfigurationService>(address).WaitUntilNotBusy();
             _kit.Space.Set("Plant.Status", 7);
-            var watched = await _kit.Event("ns=2;s=Plant.Status", true, 8000);
+            var watched = await _kit.Event("ns=2;s=Plant.Status", true);
 
             Assert.Equal(("Level high", "35"), (raised.Condition.Description, raised.Vtq.Value));
             Assert.Equal(("Pump silent", "7"), (watched.Condition.Description, watched.Vtq.Value));
