@@ -44,6 +44,9 @@ namespace TELTATRA.Source.Opc.Business.ConfigurationClient
 
         [OperationContract]
         Task InformCertificateAcceptancePolicyUpdated();
+
+        [OperationContract]
+        Task WaitUntilNotBusy();
     }
 
     public class OpcConfigurationServiceClient : ClientBase<IOpcConfigurationService>, IOpcConfigurationService
@@ -71,6 +74,8 @@ namespace TELTATRA.Source.Opc.Business.ConfigurationClient
         public Task InformItemDeleted(Guid itemId, Guid sourceId) => Channel.InformItemDeleted(itemId, sourceId);
 
         public Task InformCertificateAcceptancePolicyUpdated() => Channel.InformCertificateAcceptancePolicyUpdated();
+
+        public Task WaitUntilNotBusy() => Channel.WaitUntilNotBusy();
     }
 
     /// <summary>

@@ -18,6 +18,16 @@ using TELTATRA.Source.Opc.Business.ConfigurationClient;
 namespace TELTATRA.Source.Opc.Business.Items
 {
     /// <summary>
+    /// An item offered for import: its OPC item id and name.
+    /// </summary>
+    public interface IImportItemView
+    {
+        string ItemId { get; }
+
+        string Name { get; }
+    }
+
+    /// <summary>
     /// An alarm condition of an item as the runtime reads it; BusinessObjectId is its id.
     /// </summary>
     public interface IAlarmDetailEdit

@@ -46,6 +46,8 @@ namespace TELTATRA.Source.Opc.Business.Resources
 
         public static string Error_UnableToFindAlarmWithAlarmLifeTimeId => ResourceManager.GetString("Error_UnableToFindAlarmWithAlarmLifeTimeId", Culture);
 
+        public static string Error_UnableToLoadCommonCertificate => ResourceManager.GetString("Error_UnableToLoadCommonCertificate", Culture);
+
         public static string Error_UnsupportedItemValueTypeForBitPick => ResourceManager.GetString("Error_UnsupportedItemValueTypeForBitPick", Culture);
 
         public static string FriendlyName_ConnectionState => ResourceManager.GetString("FriendlyName_ConnectionState", Culture);
@@ -53,6 +55,8 @@ namespace TELTATRA.Source.Opc.Business.Resources
         public static string FriendlyName_HealthAlarm => ResourceManager.GetString("FriendlyName_HealthAlarm", Culture);
 
         public static string FriendlyName_QueueReadAlarm => ResourceManager.GetString("FriendlyName_QueueReadAlarm", Culture);
+
+        public static string Label_Watchdog => ResourceManager.GetString("Label_Watchdog", Culture);
 
         public static string Message_AckedViaAckSyncReadItem => ResourceManager.GetString("Message_AckedViaAckSyncReadItem", Culture);
 
@@ -62,7 +66,13 @@ namespace TELTATRA.Source.Opc.Business.Resources
 
         public static string Message_ConnectionTestFailServerCertTrust => ResourceManager.GetString("Message_ConnectionTestFailServerCertTrust", Culture);
 
+        public static string Message_ConnectionTestSucceeded => ResourceManager.GetString("Message_ConnectionTestSucceeded", Culture);
+
+        public static string Message_Error => ResourceManager.GetString("Message_Error", Culture);
+
         public static string Message_ErrorAckAlarmTryAgain => ResourceManager.GetString("Message_ErrorAckAlarmTryAgain", Culture);
+
+        public static string Message_ErrorSaving => ResourceManager.GetString("Message_ErrorSaving", Culture);
 
         public static string Message_NullHealthAlarmConfiguration => ResourceManager.GetString("Message_NullHealthAlarmConfiguration", Culture);
 

@@ -45,6 +45,12 @@ namespace TELTATRA.Tests.Runtime
     {
         private readonly RuntimeJobKit _kit = new RuntimeJobKit();
 
+        /// <summary>
+        /// A self-signed certificate that a UA server presented and the runtime rejected.
+        /// </summary>
+        internal static X509Certificate2 RejectedCertificate => new X509Certificate2(Convert.FromBase64String(
+                "MIIBdzCCAR2gAwIBAgIUOxd7I2clbhMKUwR2D7d5HbRxRs0wCgYIKoZIzj0EAwIwEDEOMAwGA1UEAwwFU2ltVUEwIBcNMjYxMjE0MjAxNTUzWhgPMjEyNjExMjAyMDE1NTNaMBAxDjAMBgNVBAMMBVNpbVVBMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAErE4Z9j3vmGkRExI1FtV51JXRBV0+CQon2tjaosu1X80WrFXAtEm1Pe3+geNIVOujMOoXgdgvjcBlrlMpT5FYb6NTMFEwHQYDVR0OBBYEFAj16Rt1OIzdRnutT8n1r4QGzrQJMB8GA1UdIwQYMBaAFAj16Rt1OIzdRnutT8n1r4QGzrQJMA8GA1UdEwEB/wQFMAMBAf8wCgYIKoZIzj0EAwIDSAAwRQIhAJ6UXsmCwEdPsCpP4ZXjQRt19yX4kAANI9M9QHwETrFBAiAebYAJsKke8x3oXL+2IZBC2qG6TV1LKLE8WKDnXS9eGQ=="));
+
         public void Dispose() => _kit.Dispose();
 
         [Fact]
@@ -182,8 +188,7 @@ namespace TELTATRA.Tests.Runtime
         [Fact]
         public async Task CertificatesAreListedAndTrustedAndTheCommonPolicyIsAppliedToTheUaClients()
         {
-            var certificate = new X509Certificate2(Convert.FromBase64String(
-                "MIIBdzCCAR2gAwIBAgIUOxd7I2clbhMKUwR2D7d5HbRxRs0wCgYIKoZIzj0EAwIwEDEOMAwGA1UEAwwFU2ltVUEwIBcNMjYxMjE0MjAxNTUzWhgPMjEyNjExMjAyMDE1NTNaMBAxDjAMBgNVBAMMBVNpbVVBMFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAErE4Z9j3vmGkRExI1FtV51JXRBV0+CQon2tjaosu1X80WrFXAtEm1Pe3+geNIVOujMOoXgdgvjcBlrlMpT5FYb6NTMFEwHQYDVR0OBBYEFAj16Rt1OIzdRnutT8n1r4QGzrQJMB8GA1UdIwQYMBaAFAj16Rt1OIzdRnutT8n1r4QGzrQJMA8GA1UdEwEB/wQFMAMBAf8wCgYIKoZIzj0EAwIDSAAwRQIhAJ6UXsmCwEdPsCpP4ZXjQRt19yX4kAANI9M9QHwETrFBAiAebYAJsKke8x3oXL+2IZBC2qG6TV1LKLE8WKDnXS9eGQ=="));
+            var certificate = RejectedCertificate;
             var stores = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TELTATRA Software", "CertificateStores");
             new CertificateStoreIdentifier { StoreType = CertificateStoreType.Directory, StorePath = Path.Combine(stores, "RejectedCertificates") }.OpenStore().Add(certificate);
             var service = _kit.Client<ICertificateService>(_kit.Host<CertificateService, ICertificateService>());
