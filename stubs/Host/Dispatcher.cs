@@ -1,24 +1,46 @@
 // Stands in for the product's Dispatcher: serves the IEventSink contract that the runtime's DispatcherEventSink client
-// calls and prints every dispatched, invalidated and expired alarm event; a person acknowledges through it. Commands:
+// calls and prints every dispatched, invalidated and expired alarm event; a person acknowledges through it. It serves
+// its notification policies and labels (IDispatcherConfiguration) from its data file (DispatcherDataFile). Commands:
 //   ack <alarmLifetimeId> [comment]      acknowledge the alarm through the runtime's ISourceRuntime.RequestAck
 //   unsubscribe <alarmLifetimeId>        silence the alarm through ISourceRuntime.Unsubscribe
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
 using System.ServiceModel;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using TELTATRA.Dispatcher.Business;
 using TELTATRA.BusinessCore.Interfaces;
 using TELTATRA.BusinessCore.MessageData;
 using TELTATRA.Source.Opc.Runtime.DispatcherEventSink;
 
 namespace TELTATRA.Stubs.Host
 {
+    /// <summary>The Dispatcher's notification policies and labels, read from its data file.</summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-    internal sealed class Dispatcher : IEventSink
+    public class DispatcherConfiguration : IDispatcherConfiguration
+    {
+        private readonly Dictionary<string, List<DispatcherListItem>> _lists;
+
+        public DispatcherConfiguration(string dataFile)
+        {
+            _lists = JsonConvert.DeserializeObject<Dictionary<string, List<DispatcherListItem>>>(File.ReadAllText(dataFile));
+        }
+
+        public List<DispatcherListItem> GetNotificationPolicies() => _lists["NotificationPolicies"];
+
+        public List<DispatcherListItem> GetLabels() => _lists["Labels"];
+    }
+
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+    internal sealed class Dispatcher : DispatcherConfiguration, IEventSink
     {
         /// <summary>The source name of each dispatched alarm lifetime, the link name of its acknowledgement.</summary>
         private readonly ConcurrentDictionary<string, string> _sources = new ConcurrentDictionary<string, string>();
 
-        private Dispatcher()
+        private Dispatcher() : base(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DispatcherDataFile"]))
         {
         }
 

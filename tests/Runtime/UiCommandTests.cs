@@ -1,29 +1,42 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Opc.Ua;
+using TELTATRA.BusinessCore.Business;
 using TELTATRA.BusinessCore.DataAccess;
+using TELTATRA.BusinessCore.Discovery;
 using TELTATRA.BusinessCore.Interfaces;
+using TELTATRA.BusinessCore.MessageData;
+using TELTATRA.BusinessCore.ServiceBases;
+using TELTATRA.Dispatcher.Business;
+using TELTATRA.Dispatcher.Business.Label;
+using TELTATRA.Dispatcher.Business.NotificationPolicy;
 using TELTATRA.Source.Opc.Business;
 using TELTATRA.Source.Opc.Business.Commands;
 using TELTATRA.Source.Opc.Business.DTOs;
 using TELTATRA.Source.Opc.Business.Enumerations;
+using TELTATRA.Source.Opc.Business.Label;
+using TELTATRA.Source.Opc.Business.NotificationPolicy;
 using TELTATRA.Source.Opc.Business.OpcDaBrowse;
 using TELTATRA.Source.Opc.Business.OpcItemBrowse;
 using TELTATRA.Source.Opc.Business.Resources;
 using TELTATRA.Source.Opc.Runtime;
 using TELTATRA.Source.Opc.Runtime.Contracts;
 using TELTATRA.Source.Opc.Runtime.Services;
+using TELTATRA.Stubs.Host;
 using TELTATRA.Stubs.OpcServers;
+using TELTATRA.Tests.BusinessCore;
+using WcfTaskSupport;
 using Xunit;
 
 namespace TELTATRA.Tests.Runtime
 {
     /// <summary>
     /// The configuration screens' commands and lists, sent as the screens send them: through a remote data portal to the
-    /// runtime's OpcWcfPortal, where they call the runtime's own services found in the endpoint cache.
+    /// runtime's OpcWcfPortal, where they call the runtime's own services (and the Dispatcher) found in the endpoint cache.
     /// </summary>
     [Collection("DataPortal")]
     public class UiCommandTests : IDisposable
@@ -120,6 +133,31 @@ namespace TELTATRA.Tests.Runtime
         public async Task DatabaseConnectionNamesTheServerOfTheOpcDatabase()
         {
             Assert.Equal("|DataDirectory|/OPC.db", (await DatabaseConnectionCommand.Execute()).Result.ServerConnection);
+        }
+
+        [Fact]
+        public async Task NotificationPoliciesAndLabelsComeFromTheDispatcher()
+        {
+            var host = new ServiceHost(new DispatcherConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dispatcher.json")));
+            var address = WcfTestHost.FreeAddress();
+            host.AddServiceEndpoint(typeof(IDispatcherConfiguration), Bindings.Create(), address);
+            TaskSupport.Attach(host);
+            host.Open();
+            try
+            {
+                ModuleState.Initialize(new ModuleInformation(ModuleInfo.System, "OPC", ModuleInfo.PeerGroup, ""));
+                await _kit.Cache("Dispatcher", "IDispatcherConfiguration", address);
+
+                var policies = await Win911ReadOnlyListBase<NotificationPolicyViewCollection, NotificationPolicyView>.FetchAllAsync();
+                var labels = await Win911ReadOnlyListBase<LabelViewCollection, LabelView>.FetchAllAsync();
+
+                Assert.Equal(new[] { "Operators", "Maintenance" }, policies.Result.Select(p => p.Name));
+                Assert.Equal((3, "Line 1", new Guid("aeb73c38-d09e-492f-b550-b21118bb8d90")), (labels.Result.Count, labels.Result[0].Name, labels.Result[0].Id));
+            }
+            finally
+            {
+                host.Abort();
+            }
         }
 
         private static ConnectionDto Ua(string endpoint) => new ConnectionDto
