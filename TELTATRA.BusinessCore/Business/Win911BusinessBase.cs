@@ -91,6 +91,13 @@ namespace TELTATRA.BusinessCore.Business
         }
 
         /// <summary>
+        /// Creates the children of a new object.
+        /// </summary>
+        protected virtual void CreateChildren()
+        {
+        }
+
+        /// <summary>
         /// Links a new child to its parent: its ParentId, where it has one, is the parent's id.
         /// </summary>
         protected virtual void SetParent(IWin911BusinessBase parent)
@@ -101,9 +108,15 @@ namespace TELTATRA.BusinessCore.Business
             }
         }
 
-        protected void DataPortal_Create()
+        protected void DataPortal_Create() => DataPortal_Create(Guid.NewGuid());
+
+        /// <summary>
+        /// A new object with the given id.
+        /// </summary>
+        protected void DataPortal_Create(Guid id)
         {
-            LoadProperty(IdProperty, Guid.NewGuid());
+            LoadProperty(IdProperty, id);
+            CreateChildren();
         }
 
         protected void DataPortal_Fetch(Guid id)
@@ -129,10 +142,7 @@ namespace TELTATRA.BusinessCore.Business
             Dal.Delete(Id);
         }
 
-        protected void Child_Create()
-        {
-            LoadProperty(IdProperty, Guid.NewGuid());
-        }
+        protected void Child_Create() => DataPortal_Create(Guid.NewGuid());
 
         protected void Child_Fetch(object record)
         {

@@ -66,7 +66,7 @@ namespace TELTATRA.Source.Opc.Business.AssociationObjects
     {
         public static readonly PropertyInfo<Guid> WatchdogIdProperty = RegisterProperty<Guid>(c => c.WatchdogId);
 
-        public Guid WatchdogId => GetProperty(WatchdogIdProperty);
+        public Guid WatchdogId { get => GetProperty(WatchdogIdProperty); set => SetProperty(WatchdogIdProperty, value); }
 
         protected override PropertyInfo<Guid> OwnerIdProperty => WatchdogIdProperty;
     }
@@ -81,7 +81,7 @@ namespace TELTATRA.Source.Opc.Business.AssociationObjects
     {
         public static readonly PropertyInfo<Guid> HealthAlarmIdProperty = RegisterProperty<Guid>(c => c.HealthAlarmId);
 
-        public Guid HealthAlarmId => GetProperty(HealthAlarmIdProperty);
+        public Guid HealthAlarmId { get => GetProperty(HealthAlarmIdProperty); set => SetProperty(HealthAlarmIdProperty, value); }
 
         protected override PropertyInfo<Guid> OwnerIdProperty => HealthAlarmIdProperty;
     }

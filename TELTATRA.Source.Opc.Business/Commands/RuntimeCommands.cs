@@ -14,18 +14,20 @@ using TELTATRA.Source.Opc.Business.Resources;
 namespace TELTATRA.Source.Opc.Business.Commands
 {
     /// <summary>
-    /// Runs the module's commands through the data portal, so that they execute on the app server.
+    /// Runs the module's commands and fetches through the data portal, so that they execute on the app server.
     /// </summary>
     internal static class CommandPortal
     {
+        public static Task<GenericResult<T>> ExecuteAsync<T>(T command) => TryAsync(() => DataPortal.ExecuteAsync(command));
+
         /// <summary>
-        /// The executed command, or why it failed (the innermost message).
+        /// The portal's answer, or why it failed (the innermost message).
         /// </summary>
-        public static async Task<GenericResult<T>> ExecuteAsync<T>(T command)
+        public static async Task<GenericResult<T>> TryAsync<T>(Func<Task<T>> call)
         {
             try
             {
-                return new GenericResult<T>(await DataPortal.ExecuteAsync(command));
+                return new GenericResult<T>(await call());
             }
             catch (Exception ex)
             {

@@ -58,8 +58,10 @@ namespace TELTATRA.Source.Opc.Business.DTOs
     [DataContract]
     public class ConnectionDto
     {
+        [DataMember] public Guid SourceId { get; set; }
         [DataMember] public string SourceName { get; set; }
         [DataMember] public bool IsUAServer { get; set; }
+        [DataMember] public bool IsLocalServer { get; set; }
         [DataMember] public string Machine { get; set; }
         [DataMember] public string ServerAddress { get; set; }
         [DataMember] public string Username { get; set; }
@@ -72,6 +74,15 @@ namespace TELTATRA.Source.Opc.Business.DTOs
         [DataMember] public bool RequireIntegrity { get; set; }
         [DataMember] public AuthenticationTypes AuthenticationType { get; set; }
         [DataMember] public EndpointSelectionPolicyTypes EndpointSelectionPolicyType { get; set; }
+
+        /// <summary>
+        /// Whether the other reaches the same server the same way (the source it is for aside).
+        /// </summary>
+        public bool ServerPropertiesEqual(ConnectionDto other) =>
+            other != null && (IsUAServer, IsLocalServer, Machine, ServerAddress, Username, Password, FileName, MessageSecurityPreference, RejectObsoleteSecurityPolicies,
+                RequireAuthentication, RequireConfidentiality, RequireIntegrity, AuthenticationType, EndpointSelectionPolicyType)
+            .Equals((other.IsUAServer, other.IsLocalServer, other.Machine, other.ServerAddress, other.Username, other.Password, other.FileName, other.MessageSecurityPreference,
+                other.RejectObsoleteSecurityPolicies, other.RequireAuthentication, other.RequireConfidentiality, other.RequireIntegrity, other.AuthenticationType, other.EndpointSelectionPolicyType));
     }
 
     /// <summary>

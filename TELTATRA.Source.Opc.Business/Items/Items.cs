@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using Csla;
@@ -166,7 +167,7 @@ namespace TELTATRA.Source.Opc.Business.Items
         public static readonly PropertyInfo<ItemToLabelEditCollection> LabelsAssociationProperty = RegisterProperty<ItemToLabelEditCollection>(c => c.LabelsAssociation);
         public static readonly PropertyInfo<AlarmDetailsEditCollection> AlarmDetailsProperty = RegisterProperty<AlarmDetailsEditCollection>(c => c.AlarmDetails);
 
-        public Guid ParentId => GetProperty(ParentIdProperty);
+        public Guid ParentId { get => GetProperty(ParentIdProperty); set => SetProperty(ParentIdProperty, value); }
         public string Name { get => GetProperty(NameProperty); set => SetProperty(NameProperty, value); }
         public string ItemId { get => GetProperty(ItemIdProperty); set => SetProperty(ItemIdProperty, value); }
         public AlarmType Type { get => GetProperty(TypeProperty); set => SetProperty(TypeProperty, value); }
@@ -180,10 +181,48 @@ namespace TELTATRA.Source.Opc.Business.Items
         public DeadbandOption DeadbandOption { get => GetProperty(DeadbandOptionProperty); set => SetProperty(DeadbandOptionProperty, value); }
         public ItemToLabelEditCollection LabelsAssociation => GetProperty(LabelsAssociationProperty);
 
+        public ItemToLabelEditCollection Labels => LabelsAssociation;
+
         /// <summary>
         /// The alarm conditions, once loaded (null before).
         /// </summary>
         public AlarmDetailsEditCollection AlarmDetails => GetProperty(AlarmDetailsProperty);
+
+        public bool AreAlarmDetailsLoaded => AlarmDetails != null;
+
+        public AlarmDetailsEdit BooleanAlarm => Detail(AlarmDetailsType.Boolean);
+
+        public AlarmDetailsEdit ValueMatchAlarm => Detail(AlarmDetailsType.ValueMatch);
+
+        public AlarmDetailsEdit HiHiAlarm => Detail(AlarmDetailsType.HiHiLevel);
+
+        public AlarmDetailsEdit HiAlarm => Detail(AlarmDetailsType.HiLevel);
+
+        public AlarmDetailsEdit LoAlarm => Detail(AlarmDetailsType.LoLevel);
+
+        public AlarmDetailsEdit LoLoAlarm => Detail(AlarmDetailsType.LoLoLevel);
+
+        /// <summary>
+        /// A new item with the given id, its labels and its six alarm conditions, one of each type.
+        /// </summary>
+        public static async Task<GenericResult<ItemEdit>> CreateWithChildrenAsync(Guid id)
+        {
+            var result = await CreateAsync(id);
+            if (result.Succeeded)
+            {
+                var details = DataPortal.CreateChild<AlarmDetailsEditCollection>();
+                foreach (var type in DetailTypes)
+                {
+                    details.AddNew().Type = type;
+                }
+
+                result.Result.LoadProperty(AlarmDetailsProperty, details);
+            }
+
+            return result;
+        }
+
+        public void ExecuteBusinessRules() => BusinessRules.CheckRules();
 
         Guid IItemEdit.SourceId => ParentId;
 
@@ -220,6 +259,44 @@ namespace TELTATRA.Source.Opc.Business.Items
 
         private AlarmDetailsEdit Detail(AlarmDetailsType type) => AlarmDetails?.FirstOrDefault(d => d.Type == type);
 
+        private static readonly AlarmDetailsType[] DetailTypes =
+            { AlarmDetailsType.Boolean, AlarmDetailsType.ValueMatch, AlarmDetailsType.HiHiLevel, AlarmDetailsType.HiLevel, AlarmDetailsType.LoLevel, AlarmDetailsType.LoLoLevel };
+
+        protected override void CreateChildren() => LoadProperty(LabelsAssociationProperty, DataPortal.CreateChild<ItemToLabelEditCollection>());
+
+        /// <summary>
+        /// A new item (of the same source) with the values, labels and alarm conditions of another.
+        /// </summary>
+        protected void DataPortal_Create(ItemEdit copyFrom)
+        {
+            DataPortal_Create();
+            Copy(copyFrom, this);
+            foreach (var label in copyFrom.LabelsAssociation)
+            {
+                LabelsAssociation.AddNew().LabelId = label.LabelId;
+            }
+
+            if (copyFrom.AlarmDetails != null)
+            {
+                LoadProperty(AlarmDetailsProperty, DataPortal.CreateChild<AlarmDetailsEditCollection>());
+                foreach (var detail in copyFrom.AlarmDetails)
+                {
+                    Copy(detail, AlarmDetails.AddNew());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies the stored values, but for the id and the record's dates and version.
+        /// </summary>
+        private static void Copy(IManagedValues from, IManagedValues to)
+        {
+            foreach (var name in from.PropertyNames.Where(n => !new[] { "Id", "CreatedDate", "LastModifiedDate", "Version", "LabelsAssociation", "AlarmDetails" }.Contains(n)))
+            {
+                to.LoadValue(name, from.GetValue(name));
+            }
+        }
+
         protected override void AddBusinessRules()
         {
             BusinessRules.AddRule(new Required(NameProperty));
@@ -237,6 +314,45 @@ namespace TELTATRA.Source.Opc.Business.Items
     [Serializable]
     public class ItemEditCollection : Win911BusinessListBase<ItemEditCollection, ItemEdit>
     {
+        private bool _quiet;
+
+        /// <summary>
+        /// Adds the items; when notifyOnce, the list tells of them in one change at the end.
+        /// </summary>
+        public void AddRange(ItemEdit[] items, bool notifyOnce)
+        {
+            _quiet = notifyOnce;
+            try
+            {
+                foreach (var item in items)
+                {
+                    Add(item);
+                }
+            }
+            finally
+            {
+                _quiet = false;
+            }
+
+            if (notifyOnce)
+            {
+                NotifyListChanged();
+            }
+        }
+
+        /// <summary>
+        /// Tells the list's watchers that the whole list changed.
+        /// </summary>
+        public void NotifyListChanged() => OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            if (!_quiet)
+            {
+                base.OnCollectionChanged(e);
+            }
+        }
+
         protected override void DataPortal_Update()
         {
             var deleted = DeletedList.Where(i => !i.IsNew).Select(i => new { i.Id, i.ParentId }).ToList();

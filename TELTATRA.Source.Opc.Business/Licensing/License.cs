@@ -1,5 +1,9 @@
+using System;
 using System.Threading.Tasks;
+using Csla;
 using TELTATRA.BusinessCore.Licensing;
+using TELTATRA.BusinessCore.MessageData;
+using TELTATRA.Source.Opc.Business.Commands;
 
 namespace TELTATRA.Source.Opc.Business.Licensing
 {
@@ -11,6 +15,28 @@ namespace TELTATRA.Source.Opc.Business.Licensing
         public static License Instance { get; } = new License();
 
         public override string ModuleFriendlyName => ModuleInfo.ModuleFriendlyName;
+    }
+
+    /// <summary>
+    /// The module's licence as the configuration screens see it, asked of the Core by the app server.
+    /// </summary>
+    [Serializable]
+    public class LicenseView : ReadOnlyBase<LicenseView>
+    {
+        public static readonly PropertyInfo<uint> ServerLimitProperty = RegisterProperty<uint>(c => c.ServerLimit);
+
+        /// <summary>
+        /// How many sources may be stored.
+        /// </summary>
+        public uint ServerLimit => GetProperty(ServerLimitProperty);
+
+        public static Task<GenericResult<LicenseView>> FetchAsync() => CommandPortal.TryAsync(() => DataPortal.FetchAsync<LicenseView>());
+
+        protected async Task DataPortal_Fetch()
+        {
+            await License.Instance.LoadLocalLicense();
+            LoadProperty(ServerLimitProperty, (uint)Math.Max(0, License.Instance.ServerLimit));
+        }
     }
 
     /// <summary>

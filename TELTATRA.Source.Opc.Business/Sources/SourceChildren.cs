@@ -110,7 +110,7 @@ namespace TELTATRA.Source.Opc.Business.Sources
         public static readonly PropertyInfo<WatchdogToLabelEditCollection> LabelsAssociationProperty = RegisterProperty<WatchdogToLabelEditCollection>(c => c.LabelsAssociation);
 
         public string Name { get => GetProperty(NameProperty); set => SetProperty(NameProperty, value); }
-        public Guid ParentId => GetProperty(ParentIdProperty);
+        public Guid ParentId { get => GetProperty(ParentIdProperty); set => SetProperty(ParentIdProperty, value); }
         public string ItemId { get => GetProperty(ItemIdProperty); set => SetProperty(ItemIdProperty, value); }
         public int Timeout { get => GetProperty(TimeoutProperty); set => SetProperty(TimeoutProperty, value); }
         public Guid NotificationPolicyId { get => GetProperty(NotificationPolicyIdProperty); set => SetProperty(NotificationPolicyIdProperty, value); }
@@ -132,6 +132,8 @@ namespace TELTATRA.Source.Opc.Business.Sources
 
         protected override void FetchChildren() =>
             LoadProperty(LabelsAssociationProperty, DataPortal.FetchChild<WatchdogToLabelEditCollection>(new SearchCriterion(WatchdogToLabelEdit.WatchdogIdProperty, Id, "=")));
+
+        protected override void CreateChildren() => LoadProperty(LabelsAssociationProperty, DataPortal.CreateChild<WatchdogToLabelEditCollection>());
     }
 
     [Serializable]
@@ -189,6 +191,8 @@ namespace TELTATRA.Source.Opc.Business.Sources
 
         protected override void FetchChildren() =>
             LoadProperty(LabelsProperty, DataPortal.FetchChild<HealthAlarmToLabelEditCollection>(new SearchCriterion(HealthAlarmToLabelEdit.HealthAlarmIdProperty, Id, "=")));
+
+        protected override void CreateChildren() => LoadProperty(LabelsProperty, DataPortal.CreateChild<HealthAlarmToLabelEditCollection>());
     }
 
     [Serializable]

@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using Csla;
 using Csla.Rules.CommonRules;
 using TELTATRA.BusinessCore.Business;
+using TELTATRA.BusinessCore.Helpers;
 using TELTATRA.BusinessCore.Interfaces;
+using TELTATRA.BusinessCore.MessageData;
 using TELTATRA.Source.Opc.Business.Enumerations;
 using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.ConfigurationClient;
@@ -116,11 +120,82 @@ namespace TELTATRA.Source.Opc.Business.Sources
     }
 
     /// <summary>
-    /// A source as it is edited and stored (SourceEditDal checks the licence).
+    /// A source as it is edited and stored (SourceEditDal checks the licence), with its watchdogs and
+    /// health alarms; its items are loaded on demand.
     /// </summary>
     [Serializable]
     public class SourceEdit : SourceBase<SourceEdit>
     {
+        public static readonly PropertyInfo<ItemEditCollection> ItemsProperty = RegisterProperty<ItemEditCollection>(c => c.Items);
+        public static readonly PropertyInfo<WatchdogEditCollection> WatchdogsProperty = RegisterProperty<WatchdogEditCollection>(c => c.Watchdogs);
+        public static readonly PropertyInfo<HealthAlarmEditCollection> HealthAlarmsProperty = RegisterProperty<HealthAlarmEditCollection>(c => c.HealthAlarms);
+
+        /// <summary>
+        /// The items, once loaded (null before).
+        /// </summary>
+        public ItemEditCollection Items => GetProperty(ItemsProperty);
+
+        public WatchdogEditCollection Watchdogs => GetProperty(WatchdogsProperty);
+
+        public HealthAlarmEditCollection HealthAlarms => GetProperty(HealthAlarmsProperty);
+
+        public bool AreItemsLoaded => Items != null;
+
+        /// <summary>
+        /// Set by the screens while they change the items.
+        /// </summary>
+        public bool IsLoadingItems { get; set; }
+
+        /// <summary>
+        /// Loads the source's items as stored now.
+        /// </summary>
+        public async Task<GenericResult> LoadItems()
+        {
+            try
+            {
+                LoadProperty(ItemsProperty, await Task.Run(() => DataPortal.FetchChild<ItemEditCollection>(Id)));
+                return new GenericResult(true);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException(ex, LogType.Warning, message: $"Unable to load the items of source {Name} ({Id}).");
+                return new GenericResult(ex);
+            }
+        }
+
+        /// <summary>
+        /// Whether the source's health alarm is enabled.
+        /// </summary>
+        public bool LoadEnableHealthAlarmProperty() => HealthAlarms?.FirstOrDefault()?.IsEnabled == true;
+
+        /// <summary>
+        /// Enables or disables the source's health alarm, adding one if it has none.
+        /// </summary>
+        public void SaveEnableHealthAlarmProperty(bool enabled)
+        {
+            var healthAlarm = HealthAlarms.FirstOrDefault();
+            if (healthAlarm == null)
+            {
+                healthAlarm = HealthAlarms.AddNew();
+                OnPropertyChanged("HealthAlarm");
+            }
+
+            healthAlarm.IsEnabled = enabled;
+        }
+
+        protected override void CreateChildren()
+        {
+            LoadProperty(ItemsProperty, DataPortal.CreateChild<ItemEditCollection>());
+            LoadProperty(WatchdogsProperty, DataPortal.CreateChild<WatchdogEditCollection>());
+            LoadProperty(HealthAlarmsProperty, DataPortal.CreateChild<HealthAlarmEditCollection>());
+        }
+
+        protected override void FetchChildren()
+        {
+            LoadProperty(WatchdogsProperty, DataPortal.FetchChild<WatchdogEditCollection>(Id));
+            LoadProperty(HealthAlarmsProperty, DataPortal.FetchChild<HealthAlarmEditCollection>(Id));
+        }
+
         protected override void DataPortal_Insert()
         {
             base.DataPortal_Insert();

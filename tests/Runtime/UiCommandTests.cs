@@ -15,14 +15,17 @@ using TELTATRA.Dispatcher.Business;
 using TELTATRA.Dispatcher.Business.Label;
 using TELTATRA.Dispatcher.Business.NotificationPolicy;
 using TELTATRA.Source.Opc.Business;
+using TELTATRA.Source.Opc.Business.AssociationObjects;
 using TELTATRA.Source.Opc.Business.Commands;
 using TELTATRA.Source.Opc.Business.DTOs;
 using TELTATRA.Source.Opc.Business.Enumerations;
+using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.Label;
 using TELTATRA.Source.Opc.Business.NotificationPolicy;
 using TELTATRA.Source.Opc.Business.OpcDaBrowse;
 using TELTATRA.Source.Opc.Business.OpcItemBrowse;
 using TELTATRA.Source.Opc.Business.Resources;
+using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.Runtime;
 using TELTATRA.Source.Opc.Runtime.Contracts;
 using TELTATRA.Source.Opc.Runtime.Services;
@@ -158,6 +161,35 @@ namespace TELTATRA.Tests.Runtime
             {
                 host.Abort();
             }
+        }
+
+        [Fact]
+        public async Task ScreensAddAndDuplicateItemsAndLoadASourcesItemsWatchdogsAndHealthAlarm()
+        {
+            var sourceId = _kit.Source();
+            var label = Guid.NewGuid();
+            var watchdog = (await WatchdogEdit.CreateAsync(Guid.NewGuid())).Result;
+            (watchdog.ParentId, watchdog.Name, watchdog.Timeout) = (sourceId, "Pump", 30);
+            var association = (await WatchdogToLabelEdit.CreateAsync(Guid.NewGuid())).Result;
+            (association.LabelId, association.WatchdogId) = (label, watchdog.Id);
+            watchdog.LabelsAssociation.Add(association);
+            Assert.True((await watchdog.SaveAsync()).Succeeded);
+            var item = (await ItemEdit.CreateWithChildrenAsync(Guid.NewGuid())).Result;
+            (item.ParentId, item.Name, item.ItemId, item.HiAlarm.EnableAlarm) = (sourceId, "Level", "ns=2;s=Plant.Level", true);
+            item.LabelsAssociation.AddNew().LabelId = label;
+            var copy = (await ItemEdit.CreateAsync(item)).Result;
+            copy.Name = "Level copy";
+            Assert.True((await item.SaveAsync()).Succeeded);
+            Assert.True((await copy.SaveAsync()).Succeeded);
+
+            var source = (await SourceEdit.FetchAsync(sourceId)).Result;
+            var loaded = (source.AreItemsLoaded, (await source.LoadItems()).Succeeded);
+            var stored = source.Items.Single(i => i.Name == "Level copy");
+            await stored.LoadAlarmDetails();
+
+            Assert.Equal((false, true, 2, label, true), (loaded.Item1, loaded.Item2, source.Items.Count, source.Watchdogs.Single().Labels.Single(), source.LoadEnableHealthAlarmProperty()));
+            Assert.Equal((6, true, false, label), (stored.AlarmDetails.Count, stored.HiAlarm.EnableAlarm, stored.LoAlarm.EnableAlarm, stored.LabelIds.Single()));
+            Assert.NotEqual(item.Id, stored.Id);
         }
 
         private static ConnectionDto Ua(string endpoint) => new ConnectionDto
