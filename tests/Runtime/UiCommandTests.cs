@@ -146,6 +146,7 @@ namespace TELTATRA.Tests.Runtime
             host.AddServiceEndpoint(typeof(IDispatcherConfiguration), Bindings.Create(), address);
             TaskSupport.Attach(host);
             host.Open();
+            var module = ModuleState.CurrentModule;
             try
             {
                 ModuleState.Initialize(new ModuleInformation(ModuleInfo.System, "OPC", ModuleInfo.PeerGroup, ""));
@@ -159,6 +160,7 @@ namespace TELTATRA.Tests.Runtime
             }
             finally
             {
+                ModuleState.Initialize(module);
                 host.Abort();
             }
         }
