@@ -9,6 +9,15 @@ namespace Telerik.Windows.Controls
     public abstract class GridViewColumn : DataGridColumn
     {
         /// <summary>
+        /// Whether the column is shown.
+        /// </summary>
+        public bool IsVisible
+        {
+            get => Visibility == Visibility.Visible;
+            set => Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
         /// The element shown in the column's cell for the data item.
         /// </summary>
         public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem)

@@ -7,11 +7,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Markup;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 
 namespace Telerik.Windows.Controls
 {
+    [ContentProperty(nameof(Columns))]
     public class RadGridView : DataGrid
     {
         public static readonly DependencyProperty ShowSearchPanelProperty =
@@ -82,6 +84,22 @@ namespace Telerik.Windows.Controls
         public void Rebind()
         {
             base.Items.Refresh();
+        }
+
+        /// <summary>
+        /// With ShowSearchPanel, puts a search box above the grid: typing searches the grid for the text.
+        /// </summary>
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            if (ShowSearchPanel && VisualChildrenCount > 0 && GetVisualChild(0) is Border border && border.Child is UIElement grid)
+            {
+                var searchBox = new TextBox();
+                searchBox.TextChanged += (sender, args) => Search(searchBox.Text);
+                DockPanel.SetDock(searchBox, Dock.Top);
+                border.Child = null;
+                border.Child = new DockPanel { Children = { searchBox, grid } };
+            }
         }
 
         protected override DependencyObject GetContainerForItemOverride()
