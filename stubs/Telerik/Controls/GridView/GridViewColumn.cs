@@ -6,7 +6,7 @@ using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows.Controls
 {
-    public abstract class GridViewColumn : DataGridColumn
+    public class GridViewColumn : DataGridColumn
     {
         /// <summary>
         /// Whether the column is shown.

@@ -22,6 +22,8 @@ namespace Telerik.Windows.Controls
         public RadGridView()
         {
             Items = new DataItemCollection(base.Items);
+            // A row's details are shown by its toggle (or the code), not by selecting the row.
+            RowDetailsVisibilityMode = DataGridRowDetailsVisibilityMode.Collapsed;
             // The Telerik columns are the DataGrid's columns, in the same order.
             Columns.CollectionChanged += (sender, args) =>
             {
