@@ -6,8 +6,17 @@ using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows.Controls
 {
-    public abstract class GridViewColumn : DataGridColumn
+    public class GridViewColumn : DataGridColumn
     {
+        /// <summary>
+        /// Whether the column is shown.
+        /// </summary>
+        public bool IsVisible
+        {
+            get => Visibility == Visibility.Visible;
+            set => Visibility = value ? Visibility.Visible : Visibility.Collapsed;
+        }
+
         /// <summary>
         /// The element shown in the column's cell for the data item.
         /// </summary>
