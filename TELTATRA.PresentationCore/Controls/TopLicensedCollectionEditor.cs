@@ -183,7 +183,8 @@ namespace TELTATRA.PresentationCore.Controls
         }
 
         /// <summary>
-        /// Lists the collection again and loads the current object anew.
+        /// Lists the collection again and loads the current object anew; with none, the first
+        /// listed object becomes the current one.
         /// </summary>
         public override async Task RefreshAsync()
         {
@@ -193,6 +194,10 @@ namespace TELTATRA.PresentationCore.Controls
             {
                 var id = current.Model.Id;
                 await current.LoadAsync(() => FetchAsync(id));
+            }
+            else if (current == null && _selector.Items?.Count > 0)
+            {
+                _selector.SelectedItem = _selector.Items[0];
             }
         }
 

@@ -11,13 +11,13 @@ namespace TELTATRA.PresentationCore.Licensing
     /// </summary>
     public abstract class LicenseInfoBase<TLicense> where TLicense : class
     {
-        private TLicense _license;
+        private readonly Lazy<TLicense> _license = new Lazy<TLicense>(Fetch);
 
         protected LicenseInfoBase()
         {
         }
 
-        public TLicense License => _license ?? (_license = Fetch());
+        public TLicense License => _license.Value;
 
         private static TLicense Fetch()
         {
