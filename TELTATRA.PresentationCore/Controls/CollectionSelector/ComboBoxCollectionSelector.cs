@@ -5,7 +5,7 @@ using TELTATRA.PresentationCore.ViewModels;
 namespace TELTATRA.PresentationCore.Controls.CollectionSelector
 {
     /// <summary>
-    /// Lists a collection by name in a combo box under a label.
+    /// Lists a collection in a combo box beside a label, each item by its Name.
     /// </summary>
     public class ComboBoxCollectionSelector<TVm, TColl> : CollectionSelectorBase<TVm, TColl>
         where TVm : Win911CollectionViewModelBase<TVm, TColl>, new()
