@@ -209,7 +209,10 @@ namespace TELTATRA.Stubs.OpcServers
             }
         }
 
-        /// <summary>Samples the item every rate ms and pushes its state when it changed (the first time at once).</summary>
+        /// <summary>
+        /// Samples the item every rate ms and pushes its state when it changed; the first time after one period, as a
+        /// server's first callback follows the subscription's reply rather than racing it.
+        /// </summary>
         private static void Subscribe(SimNode node, int handle, int rate, Dictionary<int, Timer> subscriptions, Action<JObject> send)
         {
             long sent = -1;
@@ -226,7 +229,7 @@ namespace TELTATRA.Stubs.OpcServers
                     message["ev"] = "data";
                     message["handle"] = handle;
                     send(message);
-                }, null, 0, rate);
+                }, null, rate, rate);
             }
         }
 
