@@ -31,6 +31,8 @@ namespace TELTATRA.PresentationCore.Workspaces
         {
             ModuleLicenseInfo = licenseInfo;
             Win911ThemeManager.Apply();
+            // The workspace is created on the UI thread: work from the background is posted there.
+            BusinessCore.Extensions.Run.UIContext ??= System.Threading.SynchronizationContext.Current;
 
             var saveButton = NewButton(StringResources.Label_Save);
             saveButton.SetBinding(IsEnabledProperty, new Binding("IsValid") { Mode = BindingMode.OneWay, FallbackValue = false });

@@ -70,7 +70,8 @@ namespace TELTATRA.Source.Opc.Business.Enumerations
 
     /// <summary>
     /// Whether one bit of an item's value is taken, and how the bit index counts. None, Off and Any
-    /// read the whole value.
+    /// read the whole value, as do the screens' All (all bits) and Integer (the value as a number);
+    /// their Single takes the bit at the index, counted from the lowest bit.
     /// </summary>
     public enum BitPickOption
     {
@@ -78,7 +79,10 @@ namespace TELTATRA.Source.Opc.Business.Enumerations
         BitPickWithFullBitIntepretation,
         BitPickWithReverseBitIntepretation,
         Off = None,
-        Any = None
+        Any = None,
+        All = None,
+        Integer = None,
+        Single = BitPickWithFullBitIntepretation
     }
 
     /// <summary>

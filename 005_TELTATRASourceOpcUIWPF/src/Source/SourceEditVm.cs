@@ -639,7 +639,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
         /// </summary>
         private void HandleWatchdogsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            for (int i = 0; i < Model.Watchdogs.Count; i++)
+            for (int i = Model.Watchdogs.Count - 1; i >= 0; i--)
             {
                 if (!Watchdogs.Select(x => x.Model).Contains(Model.Watchdogs[i]))
                 {

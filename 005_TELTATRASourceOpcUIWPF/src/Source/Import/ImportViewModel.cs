@@ -1820,7 +1820,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
 
                     // The import alarm type is assigned directly as the item type, and the
                     // branches below switch on the result.
-                    item.Type = thisAlarmImport.AlarmType;
+                    item.Type = (Business.Enumerations.AlarmType)thisAlarmImport.AlarmType;
 
                     // Only set these if the user wanted alarms on those items
                     if (item.Type != Business.Enumerations.AlarmType.ReportingOnly)
