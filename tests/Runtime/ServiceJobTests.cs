@@ -269,7 +269,11 @@ namespace TELTATRA.Tests.Runtime
             await RuntimeJobKit.Until(() => RefreshProbe.Calls > 0 ? "" : null);
 
             var gui = _kit.Client<IGuiHost>(_kit.Host<GuiHostService, IGuiHost>());
-            Assert.False((await gui.GetZipFile()).Succeeded);
+            var zip = await gui.GetZipFile();
+            using (var archive = new System.IO.Compression.ZipArchive(new MemoryStream(zip.Result)))
+            {
+                Assert.Contains(archive.Entries, e => e.FullName == "TELTATRA.Source.Opc.UI.WPF.dll");
+            }
             var file = ProgramDataFolder.PathOf("Culture.txt");
             var before = (File.Exists(file) ? File.ReadAllText(file) : null, OpcStringResources.Culture, StringResources.Culture);
             try
