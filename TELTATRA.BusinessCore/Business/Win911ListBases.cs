@@ -26,6 +26,13 @@ namespace TELTATRA.BusinessCore.Business
 
         public static Task<GenericResult<TL>> SearchAsync(SearchCriteria<T> criteria) => Portal.TryAsync(() => DataPortal.FetchAsync<TL>(criteria));
 
+        /// <summary>
+        /// The children of the parent, through the data portal (the screens' remote one too), as
+        /// the child list that the parent holds.
+        /// </summary>
+        public static Task<GenericResult<TL>> FetchChildrenAsync(Guid parentId) =>
+            Portal.TryAsync(() => DataPortal.FetchAsync<TL>(new ParentCriteria(parentId)));
+
         public new Task<GenericResult<TL>> SaveAsync() => Portal.TryAsync(() => base.SaveAsync());
 
         private IListDal Dal => Portal.Dal<IListDal>(typeof(TL));
@@ -43,6 +50,8 @@ namespace TELTATRA.BusinessCore.Business
         protected void DataPortal_Fetch(IdListCriteria criteria) => Fill(Dal.Search(criteria.Ids));
 
         protected void DataPortal_Fetch(SearchCriteria.SearchCriteria criteria) => Fill(Dal.Search(criteria));
+
+        protected void DataPortal_Fetch(ParentCriteria criteria) => Child_Fetch(criteria.ParentId);
 
         protected virtual void DataPortal_Update() => Child_Update();
 

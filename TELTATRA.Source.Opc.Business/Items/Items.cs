@@ -245,16 +245,17 @@ namespace TELTATRA.Source.Opc.Business.Items
         /// </summary>
         public async Task<GenericResult> LoadAlarmDetails()
         {
-            try
+            var details = await AlarmDetailsEditCollection.FetchChildrenAsync(Id);
+            if (details.Succeeded)
             {
-                LoadProperty(AlarmDetailsProperty, await Task.Run(() => DataPortal.FetchChild<AlarmDetailsEditCollection>(Id)));
-                return new GenericResult(true);
+                LoadProperty(AlarmDetailsProperty, details.Result);
             }
-            catch (Exception ex)
+            else
             {
-                Logger.LogException(ex, LogType.Warning, message: $"Unable to load the alarm details of item {Name} ({Id}).");
-                return new GenericResult(ex);
+                Logger.Log(LogType.Warning, $"Unable to load the alarm details of item {Name} ({Id}): {details.Error}");
             }
+
+            return details;
         }
 
         private AlarmDetailsEdit Detail(AlarmDetailsType type) => AlarmDetails?.FirstOrDefault(d => d.Type == type);

@@ -151,16 +151,17 @@ namespace TELTATRA.Source.Opc.Business.Sources
         /// </summary>
         public async Task<GenericResult> LoadItems()
         {
-            try
+            var items = await ItemEditCollection.FetchChildrenAsync(Id);
+            if (items.Succeeded)
             {
-                LoadProperty(ItemsProperty, await Task.Run(() => DataPortal.FetchChild<ItemEditCollection>(Id)));
-                return new GenericResult(true);
+                LoadProperty(ItemsProperty, items.Result);
             }
-            catch (Exception ex)
+            else
             {
-                Logger.LogException(ex, LogType.Warning, message: $"Unable to load the items of source {Name} ({Id}).");
-                return new GenericResult(ex);
+                Logger.Log(LogType.Warning, $"Unable to load the items of source {Name} ({Id}): {items.Error}");
             }
+
+            return items;
         }
 
         /// <summary>
