@@ -2,6 +2,7 @@ using Csla;
 using Csla.Xaml;
 using Microsoft.Win32;
 using System.Windows;
+using System.Windows.Controls;
 using TELTATRA.BusinessCore.Helpers;
 using TELTATRA.PresentationCore.Controls;
 using TELTATRA.Source.Opc.Business.Sources;
@@ -47,6 +48,18 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Sections
                 // Failures are logged and swallowed, so a dialog or model error never leaves the
                 // handler.
                 Logger.Log(LogType.Error, $"{e}");
+            }
+        }
+
+        /// <summary>
+        /// A password is not bindable, so each change typed into the password box is written to the
+        /// model here.
+        /// </summary>
+        void PasswordTextBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is SourceEditVm vm && vm.Model != null && e.OriginalSource is PasswordBox passwordBox)
+            {
+                vm.Model.Password = passwordBox.Password;
             }
         }
     }
