@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Csla;
 using TELTATRA.BusinessCore.Licensing;
-using TELTATRA.BusinessCore.MessageData;
-using TELTATRA.Source.Opc.Business.Commands;
 
 namespace TELTATRA.Source.Opc.Business.Licensing
 {
@@ -29,8 +27,6 @@ namespace TELTATRA.Source.Opc.Business.Licensing
         /// How many sources may be stored.
         /// </summary>
         public uint ServerLimit => GetProperty(ServerLimitProperty);
-
-        public static Task<GenericResult<LicenseView>> FetchAsync() => CommandPortal.TryAsync(() => DataPortal.FetchAsync<LicenseView>());
 
         protected async Task DataPortal_Fetch()
         {

@@ -21,6 +21,7 @@ using TELTATRA.Source.Opc.Business.DTOs;
 using TELTATRA.Source.Opc.Business.Enumerations;
 using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.Label;
+using TELTATRA.Source.Opc.Business.Licensing;
 using TELTATRA.Source.Opc.Business.NotificationPolicy;
 using TELTATRA.Source.Opc.Business.OpcDaBrowse;
 using TELTATRA.Source.Opc.Business.OpcItemBrowse;
@@ -193,6 +194,9 @@ namespace TELTATRA.Tests.Runtime
             Assert.Equal((6, true, false, label), (stored.AlarmDetails.Count, stored.HiAlarm.EnableAlarm, stored.LoAlarm.EnableAlarm, stored.LabelIds.Single()));
             Assert.NotEqual(item.Id, stored.Id);
         }
+
+        [Fact]
+        public void ScreensSeeTheModuleUnlicensed() => Assert.Equal(0u, Csla.DataPortal.Fetch<LicenseView>().ServerLimit);
 
         private static ConnectionDto Ua(string endpoint) => new ConnectionDto
         {
