@@ -168,7 +168,8 @@ namespace TELTATRA.PresentationCore.Controls
         }
 
         /// <summary>
-        /// Saves the current object and lists the collection again with it selected.
+        /// Saves the current object; once saved it is listed and loaded anew as a refresh does, a
+        /// failed save keeps the edits.
         /// </summary>
         public override async Task SaveAsync()
         {
@@ -179,12 +180,18 @@ namespace TELTATRA.PresentationCore.Controls
             }
 
             await current.SaveAsync();
-            await ListAsync(current.Model.Id);
+            if (current.Model.IsNew || current.Model.IsDirty)
+            {
+                await ListAsync(current.Model.Id);
+                return;
+            }
+
+            await RefreshAsync();
         }
 
         /// <summary>
-        /// Lists the collection again and loads the current object anew; with none, the first
-        /// listed object becomes the current one.
+        /// Lists the collection again and loads the current object anew in a new view model; with
+        /// none, the first listed object becomes the current one.
         /// </summary>
         public override async Task RefreshAsync()
         {
@@ -192,8 +199,7 @@ namespace TELTATRA.PresentationCore.Controls
             await ListAsync(current?.Model?.Id);
             if (current?.Model != null && !current.Model.IsNew)
             {
-                var id = current.Model.Id;
-                await current.LoadAsync(() => FetchAsync(id));
+                await EditAsync(current.Model.Id);
             }
             else if (current == null && _selector.Items?.Count > 0)
             {
@@ -203,13 +209,18 @@ namespace TELTATRA.PresentationCore.Controls
 
         private async Task HandleSelectedItemChanged()
         {
-            if (!_isSelectionFollowed || !(_selector.SelectedItem is IWin911BusinessBase selected))
+            if (_isSelectionFollowed && _selector.SelectedItem is IWin911BusinessBase selected)
             {
-                return;
+                await EditAsync(selected.Id);
             }
+        }
 
+        /// <summary>
+        /// Fetches the object of this id into a new view model, which becomes the current one.
+        /// </summary>
+        private async Task EditAsync(Guid id)
+        {
             var viewModel = new TVm();
-            var id = selected.Id;
             if ((await viewModel.LoadAsync(() => FetchAsync(id))).Succeeded)
             {
                 CurrentViewModel = viewModel;

@@ -12,6 +12,8 @@ namespace Telerik.Windows.Data
         public DataItemCollection(IList view)
         {
             _view = view;
+            // The grid's handlers are told of a change by this collection, their sender.
+            ((INotifyCollectionChanged)view).CollectionChanged += (sender, args) => CollectionChanged?.Invoke(this, args);
         }
 
         /// <summary>
@@ -19,11 +21,7 @@ namespace Telerik.Windows.Data
         /// </summary>
         public int Count => _view.Count;
 
-        public event NotifyCollectionChangedEventHandler CollectionChanged
-        {
-            add => ((INotifyCollectionChanged)_view).CollectionChanged += value;
-            remove => ((INotifyCollectionChanged)_view).CollectionChanged -= value;
-        }
+        public event NotifyCollectionChangedEventHandler CollectionChanged;
 
         public IEnumerator GetEnumerator()
         {

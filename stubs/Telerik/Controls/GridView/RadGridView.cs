@@ -24,6 +24,8 @@ namespace Telerik.Windows.Controls
             Items = new DataItemCollection(base.Items);
             // A row's details are shown by its toggle (or the code), not by selecting the row.
             RowDetailsVisibilityMode = DataGridRowDetailsVisibilityMode.Collapsed;
+            // Rows are added by the screens' commands; the grid shows no row of its own for a new item.
+            CanUserAddRows = false;
             // The Telerik columns are the DataGrid's columns, in the same order.
             Columns.CollectionChanged += (sender, args) =>
             {
