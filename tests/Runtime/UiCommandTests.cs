@@ -111,6 +111,7 @@ namespace TELTATRA.Tests.Runtime
                 var fetched = (await FetchCertificatesCommand.ExecuteAsync()).Result;
 
                 Assert.Equal((false, true, null), (rejected.IsTrusted, trust.Success, trust.Reason));
+                Assert.Equal(("CN=SimUA", "3B177B2367256E130A5304760FB7791DB47146CD", new DateTime(2126, 11, 20, 20, 15, 53), ""), (rejected.IssuerName, rejected.SerialNumber, rejected.TimeValidTo.ToUniversalTime(), rejected.ApplicationUris));
                 Assert.True(fetched.Success);
                 Assert.True(fetched.CertificateInfos.Single(c => c.Thumbprint == certificate.Thumbprint).IsTrusted);
             }

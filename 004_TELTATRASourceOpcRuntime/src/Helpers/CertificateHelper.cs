@@ -177,7 +177,8 @@ namespace TELTATRA.Source.Opc.Runtime.Helpers
                 SubjectName = certificate.Subject,
                 Thumbprint = certificate.Thumbprint,
                 ExpiresOn = certificate.NotAfter,
-                IsTrusted = isTrusted
+                IsTrusted = isTrusted,
+                RawData = certificate.RawData
             };
 
             // The identifiers check above already rejects duplicates, so the update delegate is
