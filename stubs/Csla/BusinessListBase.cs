@@ -1,7 +1,9 @@
 // Stands in for CSLA .NET (assembly Csla), which is not served here: written from its callers in this repository.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 
 namespace Csla
@@ -17,6 +19,10 @@ namespace Csla
     {
         private readonly List<C> _deletedList = new List<C>();
         private bool _isChild;
+
+        /// <summary>Raised when an item is added or removed, or an item's property changes.</summary>
+        [field: NonSerialized]
+        public event EventHandler ChildChanged;
 
         /// <summary>Removed items waiting to be deleted by the next save.</summary>
         public List<C> DeletedList => _deletedList;
@@ -44,6 +50,7 @@ namespace Csla
         protected override void InsertItem(int index, C item)
         {
             item.MarkAsChild();
+            item.PropertyChanged += OnItemChanged;
             base.InsertItem(index, item);
         }
 
@@ -61,8 +68,24 @@ namespace Csla
 
         private void DeleteChild(C item)
         {
+            item.PropertyChanged -= OnItemChanged;
             item.MarkDeleted();
             if (!item.IsNew) _deletedList.Add(item);
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
+            ChildChanged?.Invoke(this, e);
+        }
+
+        private void OnItemChanged(object sender, EventArgs e) => ChildChanged?.Invoke(sender, e);
+
+        // Serialization drops event handlers.
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            foreach (var item in this) item.PropertyChanged += OnItemChanged;
         }
 
         /// <summary>
@@ -100,6 +123,7 @@ namespace Csla.Core
     /// <summary>What the data portal calls on an editable list without knowing its item type.</summary>
     internal interface IEditableCollection : ITrackStatus
     {
+        event EventHandler ChildChanged;
         void MarkAsChild();
         void UpdateChildren(object[] parameters);
     }

@@ -105,6 +105,20 @@ namespace TELTATRA.Tests.BusinessCore
         }
 
         [Fact]
+        public async Task ParentTellsOfChildChangesAlsoAfterSerialization()
+        {
+            var sample = (await SampleEdit.CreateAsync()).Result;
+            sample.Children.AddNew();
+            sample = RoundTrip(sample);
+            var changed = new List<string>();
+            sample.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+            sample.Children[0].Label = "a";
+            sample.Children.AddNew();
+            Assert.Equal(new[] { "IsDirty", "IsValid", "IsSavable", "IsDirty", "IsValid", "IsSavable" }, changed);
+        }
+
+        [Fact]
         public async Task FactoriesAndListsFetchAllByIdsAndByCriteria()
         {
             var pump = await Saved("Pump");

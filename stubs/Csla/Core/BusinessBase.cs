@@ -65,6 +65,14 @@ namespace Csla.Core
 
         protected internal void MarkAsChild() => _isChild = true;
 
+        /// <summary>A child object or list in a managed property changed, and the object's state with it.</summary>
+        internal void OnChildChanged()
+        {
+            OnPropertyChanged(nameof(IsDirty));
+            OnPropertyChanged(nameof(IsValid));
+            OnPropertyChanged(nameof(IsSavable));
+        }
+
         protected void MarkBusy() => _isBusy = true;
 
         protected void MarkIdle() => _isBusy = false;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace Csla.Core
 {
@@ -45,12 +46,21 @@ namespace Csla.Core
     }
 
     /// <summary>
-    /// Stores the managed property values of one object and reaches its child objects.
+    /// Stores the managed property values of one object and reaches its child objects, whose changes
+    /// it tells to its owner when that is a business object.
     /// </summary>
     [Serializable]
     public class FieldDataManager
     {
         private readonly List<IFieldData> _fields = new List<IFieldData>();
+        [NonSerialized] private BusinessBase _owner;
+
+        // The owner reaches every child through its FieldManager, which hands itself in here.
+        internal FieldDataManager For(ManagedObjectBase owner)
+        {
+            _owner = owner as BusinessBase;
+            return this;
+        }
 
         /// <summary>Whether the property was ever loaded or set (used for lazy loading).</summary>
         public bool FieldExists(IPropertyInfo property) => Find(property.Name) != null;
@@ -75,10 +85,36 @@ namespace Csla.Core
         internal void Load<P>(PropertyInfo<P> property, P value)
         {
             if (Find(property.Name) is FieldData<P> field)
+            {
+                Hook(field.Value, false);
                 field.Value = value;
+            }
             else
                 _fields.Add(new FieldData<P>(property.Name, value));
+            Hook(value, true);
         }
+
+        /// <summary>Listens to a child object's PropertyChanged or a child list's ChildChanged (or stops listening).</summary>
+        private void Hook(object value, bool on)
+        {
+            switch (value)
+            {
+                case BusinessBase child:
+                    child.PropertyChanged -= OnChildChanged;
+                    if (on) child.PropertyChanged += OnChildChanged;
+                    break;
+                case IEditableCollection list:
+                    list.ChildChanged -= OnChildChanged;
+                    if (on) list.ChildChanged += OnChildChanged;
+                    break;
+            }
+        }
+
+        private void OnChildChanged(object sender, EventArgs e) => _owner?.OnChildChanged();
+
+        // Serialization drops event handlers.
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context) => _fields.ForEach(f => Hook(f.Value, true));
 
         private IFieldData Find(string name) => _fields.Find(f => f.Name == name);
     }

@@ -17,7 +17,7 @@ namespace Csla.Core
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        protected FieldDataManager FieldManager => _fieldManager ??= new FieldDataManager();
+        protected FieldDataManager FieldManager => (_fieldManager ??= new FieldDataManager()).For(this);
 
         /// <summary>Registers a managed property by name.</summary>
         protected static PropertyInfo<P> RegisterProperty<P>(string name, string friendlyName = null, P defaultValue = default) =>
