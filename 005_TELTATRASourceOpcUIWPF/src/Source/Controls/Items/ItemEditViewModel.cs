@@ -33,8 +33,14 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Controls.Items
             return result;
         }
 
+        /// <summary>
+        /// The loaded alarm details, which the row's details show.
+        /// </summary>
+        public AlarmDetailsEditCollection AlarmDetails => Model?.AlarmDetails;
+
         public void RebuildSearchableProperties()
         {
+            OnPropertyChanged(nameof(AlarmDetails));
             AlarmDetailsText = Model?.AlarmDetails == null
                 ? string.Empty
                 : string.Join(" ", Model.AlarmDetails.SelectMany(d => new[]
