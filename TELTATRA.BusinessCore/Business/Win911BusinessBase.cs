@@ -49,9 +49,16 @@ namespace TELTATRA.BusinessCore.Business
         public static Task<GenericResult<T>> FetchAsync(Guid id) => Portal.TryAsync(() => DataPortal.FetchAsync<T>(id));
 
         /// <summary>
-        /// Stores the object; the result is the stored object, or why it could not be stored.
+        /// Stores the object; the result is the stored object, or why it could not be stored. A stored
+        /// child, such as one taken from a fetched list, is stored on its own, as its parent stores it.
         /// </summary>
-        public new Task<GenericResult<T>> SaveAsync() => Portal.TryAsync(() => base.SaveAsync());
+        public new Task<GenericResult<T>> SaveAsync() => Portal.TryAsync(() => IsChild && !IsNew ? SaveStoredChildAsync() : base.SaveAsync());
+
+        private async Task<T> SaveStoredChildAsync()
+        {
+            if (!IsDeleted && !IsValid) throw new InvalidOperationException("The object is not valid and can not be saved.");
+            return IsDirty ? await DataPortal.UpdateAsync((T)this) : (T)this;
+        }
 
         public async Task<GenericResult<object>> FetchNewInstance()
         {

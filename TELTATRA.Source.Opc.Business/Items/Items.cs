@@ -213,7 +213,11 @@ namespace TELTATRA.Source.Opc.Business.Items
                 var details = DataPortal.CreateChild<AlarmDetailsEditCollection>();
                 foreach (var type in DetailTypes)
                 {
-                    details.AddNew().Type = type;
+                    var detail = details.AddNew();
+                    detail.Type = type;
+                    // A high level alarms above its limit, a low level below it; the others on equality.
+                    detail.Operator = type == AlarmDetailsType.HiHiLevel || type == AlarmDetailsType.HiLevel ? ComparisionOperator.Greater
+                        : type == AlarmDetailsType.LoLevel || type == AlarmDetailsType.LoLoLevel ? ComparisionOperator.Less : ComparisionOperator.Equals;
                 }
 
                 result.Result.LoadProperty(AlarmDetailsProperty, details);

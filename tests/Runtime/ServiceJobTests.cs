@@ -212,6 +212,12 @@ namespace TELTATRA.Tests.Runtime
             await _kit.Manager.InformCommonCertificateAcceptancePolicyUpdated();
             var applied = EasyUAClient.SharedParameters.EngineParameters.CertificateAcceptancePolicy;
             Assert.Equal((true, 2048), (applied.AcceptAnyCertificate, applied.MinimumCertificateKeySize));
+            // The screens' policy control saves the stored policy taken from the fetched list.
+            var stored = (await Win911BusinessListBase<CommonCertificateEditCollection, CommonCertificateEdit>.FetchAllAsync()).Result.First();
+            stored.MinimumCertificateKeySize = 4096;
+            Assert.True((await stored.SaveAsync()).Succeeded);
+            await _kit.Manager.InformCommonCertificateAcceptancePolicyUpdated();
+            Assert.Equal((true, 4096), (applied.AcceptAnyCertificate, applied.MinimumCertificateKeySize));
             DataLayer<OpcModel>.Purge();
             await _kit.Manager.InformCommonCertificateAcceptancePolicyUpdated();
             Assert.Equal((false, 1024), (applied.AcceptAnyCertificate, applied.MinimumCertificateKeySize));

@@ -11,14 +11,15 @@ using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.UI.WPF.Helpers;
 using TELTATRA.Source.Opc.UI.WPF.Source.Export;
 using TELTATRA.Source.Opc.UI.WPF.Source.Import.CSV;
+using TELTATRA.Tests.Runtime;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using Xunit;
 
 namespace TELTATRA.Tests.Screens
 {
     /// <summary>
-    /// What of the configuration screens runs without WPF: the CSV import's parser and the Excel
-    /// export of a source's items and watchdogs.
+    /// What of the configuration screens runs without WPF: the CSV import's parser, the conditions of
+    /// a new item and the Excel export of a source's items and watchdogs.
     /// </summary>
     [Collection("DataPortal")]
     public class ScreenTests
@@ -43,6 +44,19 @@ namespace TELTATRA.Tests.Screens
             {
                 file.Delete();
             }
+        }
+
+        [Fact]
+        public async Task ANewItemsHighConditionsAlarmAboveTheirLimitAndItsLowConditionsBelow()
+        {
+            // As the import makes an item: new, with its six conditions, and Hi enabled at 30.
+            var item = (await ItemEdit.CreateWithChildrenAsync(Guid.NewGuid())).Result;
+            (item.Type, item.HiAlarm.EnableAlarm, item.HiAlarm.AlarmConditionValue) = (AlarmType.Level, true, "30");
+            var hi = RuntimeTypes.New("Alarms.AlarmConditionInfo", item.HiAlarm);
+
+            Assert.Equal((true, false), ((bool)RuntimeTypes.Invoke(hi, "CheckAlarmCondition", 35.0.CompareTo(30.0)), (bool)RuntimeTypes.Invoke(hi, "CheckAlarmCondition", 25.0.CompareTo(30.0))));
+            Assert.Equal(new[] { ComparisionOperator.Equals, ComparisionOperator.Equals, ComparisionOperator.Greater, ComparisionOperator.Greater, ComparisionOperator.Less, ComparisionOperator.Less },
+                item.AlarmDetails.Select(d => d.Operator).ToArray());
         }
 
         [Fact]
@@ -85,6 +99,7 @@ namespace TELTATRA.Tests.Screens
                 Assert.Equal(("HiHi Alarm Condition Limit", "Level.Id", "Operators", "212"), (Cell("Level", 0, 10), Cell("Level", 1, 0), Cell("Level", 1, 2), Cell("Level", 1, 10)));
                 Assert.Equal(("ItemId", "Report.Id", "Line 1"), (Cell("No Alarm", 0, 0), Cell("No Alarm", 1, 0), Cell("No Alarm", 1, 6)));
                 Assert.Equal(("Name", "Plant.Heartbeat", "90", "Operators", "Line 1"), (Cell("Watchdog", 0, 0), Cell("Watchdog", 1, 1), Cell("Watchdog", 1, 6), Cell("Watchdog", 1, 7), Cell("Watchdog", 1, 8)));
+                Assert.Equal(new[] { "Description", "Severity", "Timeout", "Notification Policy" }, new[] { 2, 5, 6, 7 }.Select(c => Cell("Watchdog", 0, c)));
             }
             finally
             {

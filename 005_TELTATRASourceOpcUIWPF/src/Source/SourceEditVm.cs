@@ -745,8 +745,8 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
 
             var itemModel = item.Result;
             itemModel.ParentId = Model.Id;
-            Model.Items.Add(itemModel);
             Items.Add(ItemEditViewModel.CreateFromModel(itemModel));
+            Model.Items.Add(itemModel);
         }
 
         /// <summary>

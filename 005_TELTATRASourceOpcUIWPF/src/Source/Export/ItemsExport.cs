@@ -128,12 +128,12 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Export
         {
             "Name",
             "ItemId",
-            "Notification Policy",
+            "Description",
             "Active Description",
             "Inactive Description",
-            "Description",
             "Severity",
             "Timeout",
+            "Notification Policy",
             $"Labels (separated by \"{LabelsDivider}\")"
 
         };
