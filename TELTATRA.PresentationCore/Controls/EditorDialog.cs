@@ -14,6 +14,15 @@ namespace TELTATRA.PresentationCore.Controls
         public EditorDialog()
         {
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
+
+            // Within the screen's work area, so that a large content scrolls and its buttons stay in reach.
+            var area = SystemParameters.WorkArea;
+            (MaxWidth, MaxHeight) = (area.Width, area.Height);
+            Loaded += (sender, args) =>
+            {
+                Left = Math.Max(area.Left, Math.Min(Left, area.Right - ActualWidth));
+                Top = Math.Max(area.Top, Math.Min(Top, area.Bottom - ActualHeight));
+            };
         }
 
         public new event EventHandler<EditorDialogClosedEventArgs> Closed;
@@ -21,7 +30,7 @@ namespace TELTATRA.PresentationCore.Controls
         public object Header
         {
             get => Title;
-            set => Title = value?.ToString();
+            set => Title = value?.ToString() ?? string.Empty;
         }
 
         /// <summary>

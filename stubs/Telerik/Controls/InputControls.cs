@@ -11,8 +11,16 @@ namespace Telerik.Windows.Controls
     {
     }
 
+    /// <summary>
+    /// A button that Telerik draws with its path; the stand-in draws none, so without content it keeps a button's usual size, blank.
+    /// </summary>
     public class RadPathButton : RadButton
     {
+        public RadPathButton()
+        {
+            MinWidth = 22;
+            MinHeight = 22;
+        }
     }
 
     public class RadRadioButton : RadioButton

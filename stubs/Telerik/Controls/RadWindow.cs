@@ -7,13 +7,13 @@ namespace Telerik.Windows.Controls
     public class RadWindow : Window
     {
         /// <summary>
-        /// Shows a modal message window: the parameters' header as its title, their content above an OK button.
+        /// Shows a modal message window: the parameters' header as its title (empty without one), their content above an OK button.
         /// </summary>
         public static void Alert(DialogParameters dialogParameters)
         {
             var window = new RadWindow
             {
-                Title = dialogParameters.Header?.ToString(),
+                Title = dialogParameters.Header?.ToString() ?? string.Empty,
                 Owner = dialogParameters.Owner != null ? GetWindow(dialogParameters.Owner) : null,
                 SizeToContent = SizeToContent.WidthAndHeight,
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
