@@ -68,9 +68,9 @@ namespace TELTATRA.Source.Opc.Runtime
             return await base.StartLogicDependentFromModules();
         }
 
-        protected override async void OnServicesStopped()
+        protected override void OnServicesStopped()
         {
-            await Managers.SourceManager.Singleton.Stop();
+            Managers.SourceManager.Singleton.Stop().GetAwaiter().GetResult();
             base.OnServicesStopped();
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Caching;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
@@ -23,8 +25,11 @@ namespace TELTATRA.Source.Opc.Runtime
     public class OpcWcfPortal : WcfPortal, TELTATRA.BusinessCore.Interfaces.IWcfPortal
     {
         public const int BytesPerPage = 50000000;
-        private static readonly ConcurrentDictionary<Guid, ConcurrentDictionary<int, byte[]>> UpdateRequests = new();
-        private static readonly ConcurrentDictionary<Guid, MemoryStream> FetchRequests = new();
+        // The pages of a paged request wait here between its calls; a request whose client stops
+        // calling is dropped once it has been idle for the sliding expiration.
+        private static readonly MemoryCache UpdateRequests = new(nameof(UpdateRequests));
+        private static readonly MemoryCache FetchRequests = new(nameof(FetchRequests));
+        private static readonly CacheItemPolicy PagedRequestPolicy = new() { SlidingExpiration = TimeSpan.FromMinutes(10) };
         
         public async Task<byte[]?> UpdatePagedAsync(PagedRequest pagedRequest)
         {
@@ -40,18 +45,14 @@ namespace TELTATRA.Source.Opc.Runtime
                 return await SerializeResponse(responseConvertido);
             }
 
-            var allPages = UpdateRequests.AddOrUpdate(requestId, 
-                id => new ConcurrentDictionary<int, byte[]>(), 
-                (id, pages) =>
-                {
-                    return pages;
-                });
+            var newPages = new ConcurrentDictionary<int, byte[]>();
+            var allPages = UpdateRequests.AddOrGetExisting(requestId.ToString(), newPages, PagedRequestPolicy) as ConcurrentDictionary<int, byte[]> ?? newPages;
             allPages.AddOrUpdate(page, pageData, (id, data) => pageData);
 
             if (page != totalPages - 1)
                 return null;
             
-            UpdateRequests.TryRemove(requestId, out _);
+            UpdateRequests.Remove(requestId.ToString());
 
             if (allPages.Count != totalPages)
             {
@@ -159,13 +160,13 @@ namespace TELTATRA.Source.Opc.Runtime
             if (pagedRequest.Page == pagedRequest.TotalPages - 1)
             {
                 // last item
-                FetchRequests.TryRemove(pagedRequest.RequestId, out var stream);
+                var stream = FetchRequests.Remove(pagedRequest.RequestId.ToString()) as MemoryStream;
                 pagedRequest.PageData = ReadFetchPage(stream, pagedRequest.Page, true);
                 stream?.Dispose();
             }
             else
             {
-                FetchRequests.TryGetValue(pagedRequest.RequestId, out var stream);
+                var stream = FetchRequests.Get(pagedRequest.RequestId.ToString()) as MemoryStream;
                 pagedRequest.PageData = ReadFetchPage(stream, pagedRequest.Page, false);
             }
 
@@ -190,7 +191,7 @@ namespace TELTATRA.Source.Opc.Runtime
                 pagedRequest.RequestId = Guid.NewGuid();
                 pagedRequest.TotalPages = Convert.ToInt32(Math.Ceiling(stream.Length / (double)BytesPerPage));
                 pagedRequest.PageData = ReadFetchPage(stream, 0, false);
-                FetchRequests.TryAdd(pagedRequest.RequestId, stream);
+                FetchRequests.Add(pagedRequest.RequestId.ToString(), stream, PagedRequestPolicy);
             }
 
             return pagedRequest;
@@ -213,6 +214,10 @@ namespace TELTATRA.Source.Opc.Runtime
 
         protected virtual byte[] ReadFetchPage(MemoryStream? stream, int page, bool isLastPage)
         {
+            // A request id that the portal does not hold (never given, finished or expired) has no data.
+            if (stream == null)
+                throw new InvalidOperationException("The paged fetch request is unknown or has expired.");
+
             int offset = Convert.ToInt32(page * BytesPerPage);
             int count = isLastPage
                 ? Convert.ToInt32(stream?.Length - offset)
@@ -245,7 +250,7 @@ namespace TELTATRA.Source.Opc.Runtime
 
             var result = await Run.Execute(runInBackground, () =>
             {
-                var dcSerializer = new NetDataContractSerializer();
+                var dcSerializer = new NetDataContractSerializer { Binder = new PortalTypeBinder() };
                 using var memStream = new MemoryStream(byteArray);
                 using var reader = XmlDictionaryReader.CreateBinaryReader(memStream, XmlDictionaryReaderQuotas.Max);
 
@@ -272,6 +277,43 @@ namespace TELTATRA.Source.Opc.Runtime
             });
 
             return result;
+        }
+
+        /// <summary>
+        /// Binds only the types that the portal's messages carry: the product's own and CSLA's, and the
+        /// framework's plain values, enums, arrays and generic collections of such types.
+        /// </summary>
+        private sealed class PortalTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                // The serializer writes mscorlib as "0".
+                if (assemblyName == "0")
+                    assemblyName = typeof(object).Assembly.FullName;
+                var name = new AssemblyName(assemblyName).Name;
+                var type = IsOwnAssembly(name) || IsFrameworkAssembly(name) ? Type.GetType($"{typeName}, {assemblyName}") : null;
+                if (type == null || !IsAccepted(type))
+                    throw new SerializationException($"Type '{typeName}, {assemblyName}' is not accepted by the portal.");
+                return type;
+            }
+
+            private static bool IsOwnAssembly(string name) => name == "Csla" || name.StartsWith("TELTATRA.", StringComparison.Ordinal);
+
+            private static bool IsFrameworkAssembly(string name) => name is "mscorlib" or "System" or "System.Core";
+
+            private static bool IsAccepted(Type type)
+            {
+                if (type.IsArray)
+                    return IsAccepted(type.GetElementType()!);
+                if (type.IsGenericType && !type.GetGenericArguments().All(IsAccepted))
+                    return false;
+                if (IsOwnAssembly(type.Assembly.GetName().Name))
+                    return true;
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(Guid)
+                       || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(object)
+                       || type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Nullable<>)
+                                                 || type.Namespace is "System.Collections.Generic" or "System.Collections.ObjectModel");
+            }
         }
     }
 }

@@ -62,8 +62,13 @@ namespace TELTATRA.Tests.Runtime
             var active = await _kit.Event("ns=2;s=Plant.Status", true);
             _kit.Space.Set("Plant.Status", 1);
             var cleared = await _kit.Event("ns=2;s=Plant.Status", false);
+            // A value or a stop that reaches a watchdog after it was disposed (its source stopping) does nothing.
+            var disposed = new TELTATRA.Source.Opc.Runtime.Alarms.Watchdog((await WatchdogEdit.CreateAsync()).Result, Guid.NewGuid(), "S", new TELTATRA.Source.Opc.Runtime.Alarms.AlarmLifetimeIdGenerator());
+            disposed.Dispose();
+            disposed.StopTimer();
+            await disposed.UpdateWatchdogValue(new TELTATRA.Source.Opc.Runtime.OpcUaClient.ClientReceivedDataDto(1));
 
-            Assert.Equal(("Pump silent", false, "Pump alive", "1"), (active.Condition.Description, active.State.IsAcked, cleared.Condition.Description, cleared.Vtq.Value));
+            Assert.Equal(("Pump silent", "0:00:05", false, "Pump alive", "1"), (active.Condition.Description, active.Condition.Limit, active.State.IsAcked, cleared.Condition.Description, cleared.Vtq.Value));
         }
 
         [Fact]
@@ -250,9 +255,13 @@ namespace TELTATRA.Tests.Runtime
                 var stored = watchdog.Timeout;
                 watchdog.Timeout = 1;
                 var refused = await new WcfPagedDataPortalProxy(address).Update(watchdog);
+                var foreign = await new WcfPagedDataPortalProxy(address).Update(new System.Text.StringBuilder("x"));
+                var unknownPage = await Record.ExceptionAsync(() => _kit.Client<IWcfPortal>(address).FetchPagedAsync(new PagedRequest { RequestId = Guid.NewGuid(), TotalPages = 2 }));
 
                 Assert.Equal(30, stored);
                 Assert.Contains("Timeout", refused.Error.Message);
+                Assert.Contains("is not accepted by the portal", foreign.Error.InnerException?.Message);
+                Assert.Contains("unknown or has expired", Assert.IsAssignableFrom<System.ServiceModel.FaultException>(unknownPage).Message);
             }
             finally
             {

@@ -121,8 +121,8 @@ namespace TELTATRA.Source.Opc.Runtime.Alarms
 
 		public void StopTimer()
 		{
-			// -1 (Timeout.Infinite) disables both the due time and the period.
-			_timer.Change(-1, -1);
+			// -1 (Timeout.Infinite) disables both the due time and the period. A disposed watchdog has no timer.
+			_timer?.Change(-1, -1);
 		}
 
 		public async Task Invalidate()
@@ -192,11 +192,14 @@ namespace TELTATRA.Source.Opc.Runtime.Alarms
 
 		private void StartTimer()
 		{
-			_timer.Change(_timeoutLimit, _timeoutLimit);
+			_timer?.Change(_timeoutLimit, _timeoutLimit);
 		}
 
 		private async void TimeoutCallback(object state)
 		{
+			// A callback already queued when the watchdog was disposed has nothing to time out.
+			if (_timer == null) return;
+
 			// Stop the timer while processing the timeout
 			StopTimer();
 

@@ -178,7 +178,8 @@ namespace TELTATRA.Source.Opc.Runtime.OpcUaClient
         private void BrowseFromNode(DANodeDescriptor parentNodeDescriptor, List<DANodeElement> listElements)
         {
             var browseParameters = new DABrowseParameters(DABrowseFilter.All);
-            var nodeDescriptor = string.IsNullOrEmpty(parentNodeDescriptor?.ItemId) ? "" : parentNodeDescriptor.ItemId;
+            // The descriptor itself is browsed, so a branch known only by its browse path is not taken for the root.
+            var nodeDescriptor = parentNodeDescriptor ?? "";
 
             foreach (var item in _easyDaClient.BrowseNodes(_machine, _serverAddress, nodeDescriptor, browseParameters))
             {

@@ -93,10 +93,14 @@ namespace TELTATRA.Source.Opc.Runtime.Services
                         // each one's children are filtered down to computer entries.
                         foreach (DirectoryEntry oDomain in rootEntry.Children)
                         {
-                            result.ServerInfos.AddRange(oDomain.Children.Cast<DirectoryEntry>()
-                                .Where(entry => entry.SchemaClassName.Equals("Computer", StringComparison.InvariantCultureIgnoreCase))
-                                .Select(entry => string.Copy(entry.Name)));
-
+                            using (oDomain)
+                            {
+                                var entries = oDomain.Children.Cast<DirectoryEntry>().ToList();
+                                result.ServerInfos.AddRange(entries
+                                    .Where(entry => entry.SchemaClassName.Equals("Computer", StringComparison.InvariantCultureIgnoreCase))
+                                    .Select(entry => string.Copy(entry.Name)));
+                                entries.ForEach(entry => entry.Dispose());
+                            }
                         }
                     }
                 }

@@ -923,8 +923,8 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
             var item = ItemsPendingToLoad.Values.FirstOrDefault(i => i.Alarms.Any(a => a.Id == itemAlarmId));
             if (item != null)
             {
-                // Only the item's first alarm is examined, whichever alarm id arrived.
-                var matchingAlarm = item.Alarms.FirstOrDefault();
+                // The alarm whose id arrived is examined.
+                var matchingAlarm = item.Alarms.FirstOrDefault(a => a.Id == itemAlarmId);
                 if (matchingAlarm != null &&
                     matchingAlarm.Type == AlarmDetailsType.Discrete &&
                     item.BitPick == BitPickOption.None)
@@ -990,8 +990,8 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
                     return true;
                 }
             }
-            // Also reached from GetReportAlarmItem with an empty item id, for any id that is not
-            // pending, including watchdog and health alarm ids.
+            // Also reached from GetReportAlarmItem with an empty item id, for an id that is neither
+            // pending, loaded, a watchdog nor the health alarm.
             Logger.Log(LogType.UserError, 0, $"Unable to find an alarm with id {alarmDetailId}, unsubscribing id for item id '{itemId}'");
             UnsubscribeItem(itemId, alarmDetailId);
             return false;
@@ -1046,16 +1046,9 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
 
         public async Task<AlarmItem> GetReportAlarmItem(ReportItemKey reportItem)
         {
-            // Lookup order: loaded alarms, then an on-demand load, then watchdogs, then the health
-            // alarm. Returns null when none match.
+            // Lookup order: loaded alarms, then watchdogs, then the health alarm, then an on-demand
+            // load. Returns null when none match.
             if (Alarms.TryGetValue(reportItem.Id, out var alarm)) // item Id for most alarms
-            {
-                return await alarm.CreateReportAlarmItem(reportItem.Index);
-            }
-            // LoadItem runs before the watchdog and health alarm checks, so those ids always go
-            // through its not-found path first.
-            await LoadItem(reportItem.Id, ""); //attempt to load, normally on-demand
-            if (Alarms.TryGetValue(reportItem.Id, out alarm))
             {
                 return await alarm.CreateReportAlarmItem(reportItem.Index);
             }
@@ -1066,6 +1059,11 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
             if (HealthAlarm != null && HealthAlarm.HealthAlarmId == reportItem.Id)
             {
                 return HealthAlarm.CreateReportAlarmItem(reportItem.Index);
+            }
+            await LoadItem(reportItem.Id, ""); //attempt to load, normally on-demand
+            if (Alarms.TryGetValue(reportItem.Id, out alarm))
+            {
+                return await alarm.CreateReportAlarmItem(reportItem.Index);
             }
             return null;
         }
