@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using TELTATRA.BusinessCore.DataAccess;
 using TELTATRA.Dispatcher.Business.Label;
@@ -10,6 +11,7 @@ using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.UI.WPF.Helpers;
 using TELTATRA.Source.Opc.UI.WPF.Source.Export;
+using TELTATRA.Source.Opc.UI.WPF.Source.Import;
 using TELTATRA.Source.Opc.UI.WPF.Source.Import.CSV;
 using TELTATRA.Tests.Runtime;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
@@ -19,7 +21,7 @@ namespace TELTATRA.Tests.Screens
 {
     /// <summary>
     /// What of the configuration screens runs without WPF: the CSV import's parser, the conditions of
-    /// a new item and the Excel export of a source's items and watchdogs.
+    /// a new item and of a database import, and the Excel export of a source's items and watchdogs.
     /// </summary>
     [Collection("DataPortal")]
     public class ScreenTests
@@ -57,6 +59,15 @@ namespace TELTATRA.Tests.Screens
             Assert.Equal((true, false), ((bool)RuntimeTypes.Invoke(hi, "CheckAlarmCondition", 35.0.CompareTo(30.0)), (bool)RuntimeTypes.Invoke(hi, "CheckAlarmCondition", 25.0.CompareTo(30.0))));
             Assert.Equal(new[] { ComparisionOperator.Equals, ComparisionOperator.Equals, ComparisionOperator.Greater, ComparisionOperator.Greater, ComparisionOperator.Less, ComparisionOperator.Less },
                 item.AlarmDetails.Select(d => d.Operator).ToArray());
+        }
+
+        [Fact]
+        public void ADatabaseConditionOnANonZeroItemImportsAsAnAlarmOnNotZero()
+        {
+            // The old database's yes/no conditions; the import compares the item against 0.
+            var getOperator = typeof(SqlHelper).GetMethod("GetOperator", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(new[] { ComparisionOperator.NotEqual, ComparisionOperator.NotEqual, ComparisionOperator.Equal, ComparisionOperator.Equal },
+                new[] { ("NotEqualTo", "0"), ("EqualTo", "1"), ("EqualTo", "0"), ("NotEqualTo", "1") }.Select(c => (ComparisionOperator)getOperator.Invoke(null, new object[] { c.Item1, c.Item2 })).ToArray());
         }
 
         [Fact]

@@ -167,18 +167,18 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
 
         /// <summary>
         /// Maps the stored operator and threshold to the alarm's comparison against 0: "NotEqualTo
-        /// 0" and "EqualTo 1" both mean the item is non-zero, so they become Equal; the other two
-        /// pairs become NotEqual.
+        /// 0" and "EqualTo 1" both mean the item is non-zero, so they become NotEqual; the other two
+        /// pairs become Equal.
         /// </summary>
         private static ComparisionOperator GetOperator(string op, string value)
         {
             if (value.Equals("0") && op.Equals("NotEqualTo") ||
                 value.Equals("1") && op.Equals("EqualTo"))
             {
-                return ComparisionOperator.Equal;
+                return ComparisionOperator.NotEqual;
             }
 
-            return ComparisionOperator.NotEqual;
+            return ComparisionOperator.Equal;
         }
 
 
