@@ -64,7 +64,9 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
 
             if (e.PropertyName == "Watchdogs")
             {
+                Watchdogs.CollectionChanged -= HandleWatchdogsCollectionChanged;
                 RebuildWatchdogs();
+                Watchdogs.CollectionChanged += HandleWatchdogsCollectionChanged;
             }
 
             if (e.PropertyName == "HealthAlarm")
