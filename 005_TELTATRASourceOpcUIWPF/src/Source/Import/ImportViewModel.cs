@@ -1310,6 +1310,11 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                                                                                                            .Value.RawValue,
                                                                                                   StringComparison.InvariantCultureIgnoreCase));
 
+            if (alarmImport.NotificationPolicy == null)
+            {
+                AddImportIssue(row, string.Format(Resources.OpcStringResources.Message_ImportNotificationPolicyNotFound, worksheet.Cells[row, 7].GetValue().Value.RawValue), worksheet.Name);
+            }
+
             if (string.IsNullOrEmpty(alarmImport.ItemId))
             {
                 AddImportIssue(row, string.Format(Resources.OpcStringResources.Message_ImportInvalidValue, "ItemId"), worksheet.Name);
