@@ -885,8 +885,8 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
         }
 
         /// <summary>
-        /// Same loading without the search rebuild. Export calls it so exported items include their
-        /// alarm details.
+        /// Same loading without the search rebuild, but a failed load is returned at once. Export
+        /// calls it so exported items include their alarm details.
         /// </summary>
         private async Task<GenericResult> LoadAllAlarmDetails()
         {
@@ -894,7 +894,11 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
             {
                 if (!item.Model.AreAlarmDetailsLoaded)
                 {
-                    await item.Model.LoadAlarmDetails();
+                    var loadResult = await item.Model.LoadAlarmDetails();
+                    if (!loadResult.Succeeded)
+                    {
+                        return loadResult;
+                    }
                 }
             }
 
