@@ -1480,7 +1480,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
             // The await sits inside the using block, so the stream stays open until the import
             // finishes on the worker thread. The file is opened with FileMode.Open, so a missing
             // file throws and is caught by the caller.
-            using (var inputStream = new System.IO.FileStream(ExcelFilePath, System.IO.FileMode.Open))
+            using (var inputStream = new System.IO.FileStream(ExcelFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
             {
                 return await Task.Run(() => formatProvider.Import(inputStream));
             }
