@@ -43,11 +43,11 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Sections
                     }
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
                 // Failures are logged and swallowed, so a dialog or model error never leaves the
                 // handler.
-                Logger.Log(LogType.Error, $"{e}");
+                Logger.Log(LogType.Error, $"{ex}");
             }
         }
 
