@@ -88,7 +88,9 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
             RebuildLabels();
             base.OnRefreshed();
 
-            // From now on, any model change to Labels rebuilds the displayed list.
+            // From now on, any model change to Labels rebuilds the displayed list; a refresh with the
+            // same model subscribes once.
+            Model.PropertyChanged -= OnModelPropertyChanged;
             Model.PropertyChanged += OnModelPropertyChanged;
         }
 

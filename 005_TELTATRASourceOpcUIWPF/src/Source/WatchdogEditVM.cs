@@ -16,6 +16,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
     public class WatchdogEditVM : Win911InstanceViewModelBase<WatchdogEditVM, WatchdogEdit>, ILabelEditControl
     {
         public ObservableCollection<ILabel> Labels { get; } = [];
+        private System.ComponentModel.PropertyChangedEventHandler _modelChanged;
         public ICommand AddLabelCommand => new DelegateCommand(o => { ShowLabelWindow(); });
         public void ShowLabelWindow()
         {
@@ -76,8 +77,10 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
             RebuildLabels();
             base.OnRefreshed();
 
-            // Any change the model reports to Labels rebuilds the displayed list.
-            Model.PropertyChanged += (sender, args) => {
+            // Any change the model reports to Labels rebuilds the displayed list; a refresh with the
+            // same model replaces the handler of the one before.
+            Model.PropertyChanged -= _modelChanged;
+            Model.PropertyChanged += _modelChanged = (sender, args) => {
                 if (args == null) return;
                 if (args.PropertyName == nameof(Model.Labels))
                 {
