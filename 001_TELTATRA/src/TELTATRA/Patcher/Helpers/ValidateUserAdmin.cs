@@ -254,13 +254,10 @@ namespace TELTATRA.Patcher.Helpers
             try
             {
                 username = username.Substring(0, nameLength);
-                // Only the part after the backslash is compared, so a domain account with the same
-                // short name as a local member also matches.
-                string user = username.Substring(username.IndexOf('\\') + 1);
 
                 // Uses the WinNT provider to list members of the local "administrators" group by
-                // name. The lookup is case-insensitive, but the name compare below is
-                // case-sensitive.
+                // domain and name. The lookup is case-insensitive, and so is the name compare
+                // below.
                 var directoryEntry = new DirectoryEntry("WinNT://" + Environment.MachineName);
                 var members = directoryEntry.Children.
                     Find("administrators", "group").Invoke("members", null);
@@ -271,10 +268,13 @@ namespace TELTATRA.Patcher.Helpers
                 foreach (object item in (System.Collections.IEnumerable)members)
                 {
                     var childEntry = new DirectoryEntry(item);
-                    memberNames.Add(childEntry.Name);
+                    // A member's path ends in its domain (for a local account, its machine) and its
+                    // name, so the whole domain\user entered is compared.
+                    var path = childEntry.Path.Split('/');
+                    memberNames.Add(path[path.Length - 2] + "\\" + childEntry.Name);
                 }
 
-                if (!(memberNames.Contains(user)))
+                if (!(memberNames.Contains(username, StringComparer.OrdinalIgnoreCase)))
                 {
                     Logger.WriteLogEntry("User name failed Admin Level5 check");
                     return false;
