@@ -11,7 +11,7 @@ namespace TELTATRA.Patcher.Helpers
         [DllImport("advapi32.dll", EntryPoint = "LogonUser")]
         private static extern bool LogonUser(
             string lpszUsername, string lpszDomain, string lpszPassword,
-            int dwLogonType, int dwLogonProvider, out int phToken);
+            int dwLogonType, int dwLogonProvider, out IntPtr phToken);
 
         /// <summary>
         /// Tries the named domain, then the local machine store, then a native interactive logon,
@@ -62,7 +62,7 @@ namespace TELTATRA.Patcher.Helpers
         private static bool AuthenticateLocal(
             string user, string userPassword, string domain)
         {
-            int phToken;
+            IntPtr phToken;
             // Logon type 3 is network logon and provider 0 is the default. The returned token is
             // never closed.
             return UserManager.LogonUser(user, domain, userPassword, 3, 0, out phToken);
