@@ -13,6 +13,9 @@ namespace TELTATRA.Patcher.Helpers
             string lpszUsername, string lpszDomain, string lpszPassword,
             int dwLogonType, int dwLogonProvider, out IntPtr phToken);
 
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
+
         /// <summary>
         /// Tries the named domain, then the local machine store, then a native interactive logon,
         /// but the last only when the domain is this machine. The first success wins.
@@ -63,9 +66,12 @@ namespace TELTATRA.Patcher.Helpers
             string user, string userPassword, string domain)
         {
             IntPtr phToken;
-            // Logon type 3 is network logon and provider 0 is the default. The returned token is
-            // never closed.
-            return UserManager.LogonUser(user, domain, userPassword, 3, 0, out phToken);
+            // Logon type 3 is network logon and provider 0 is the default. Only the logon's success
+            // is used, so the returned token is closed at once.
+            bool b = UserManager.LogonUser(user, domain, userPassword, 3, 0, out phToken);
+            if (b)
+                CloseHandle(phToken);
+            return b;
         }
     }
 }
