@@ -258,16 +258,16 @@ namespace TELTATRA.Patcher.Helpers
                 // Uses the WinNT provider to list members of the local "administrators" group by
                 // domain and name. The lookup is case-insensitive, and so is the name compare
                 // below.
-                var directoryEntry = new DirectoryEntry("WinNT://" + Environment.MachineName);
-                var members = directoryEntry.Children.
-                    Find("administrators", "group").Invoke("members", null);
+                using var directoryEntry = new DirectoryEntry("WinNT://" + Environment.MachineName);
+                using var group = directoryEntry.Children.Find("administrators", "group");
+                var members = group.Invoke("members", null);
 
                 List<string> memberNames = new List<string>();
                 // Lists direct members only. Users who are admins only through a nested group fail
                 // this check.
                 foreach (object item in (System.Collections.IEnumerable)members)
                 {
-                    var childEntry = new DirectoryEntry(item);
+                    using var childEntry = new DirectoryEntry(item);
                     // A member's path ends in its domain (for a local account, its machine) and its
                     // name, so the whole domain\user entered is compared.
                     var path = childEntry.Path.Split('/');
