@@ -54,7 +54,11 @@ namespace TELTATRA.Patcher.Helpers
                         }
                     }
                 }
-                catch { return; }
+                catch (Exception ex)
+                {
+                    Logger.WriteLogEntry("Uninstaller EXCEPTION:  " + ex.Message);
+                    throw;
+                }
             }
         }
     }
