@@ -33,9 +33,10 @@ namespace TELTATRA.Patcher.Helpers
         {
             // The name is placed straight into the WQL string, so a name that contains a single
             // quote would break the query.
-            var query = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", programName));
+            using var query = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", programName));
+            using var products = query.Get();
 
-            foreach (ManagementObject service in query.Get())
+            foreach (ManagementObject service in products)
             {
                 try
                 {
