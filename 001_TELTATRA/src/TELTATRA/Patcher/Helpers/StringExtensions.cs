@@ -69,7 +69,7 @@ namespace TELTATRA.Patcher.Helpers
                 }
 
                 if ((otherVersionParts.Count > versionParts.Count) &&
-                    otherVersionParts.Last() != 0)
+                    otherVersionParts.Skip(versionParts.Count).Any(part => part != 0))
                 {
                     return true;
                 }
