@@ -168,11 +168,11 @@ namespace TELTATRA.Tests.OpcDatabase
         }
 
         [Fact]
-        public async Task SourceInfoCountsTheStoredSourcesOneAsZeroAndAFailedFetchAsZero()
+        public async Task SourceInfoCountsTheStoredSourcesAndAFailedFetchAsZero()
         {
             var service = new SourceInfoProviderService();
             StoredSource("A");
-            Assert.Equal((true, 0), await Answer(service));
+            Assert.Equal((true, 1), await Answer(service));
             StoredSource("B");
             StoredSource("C");
             Assert.Equal((true, 3), await Answer(service));

@@ -15,9 +15,7 @@ namespace TELTATRA.Source.Opc.AppServer.Services
 
             if (result.Succeeded)
             {
-                // A single source counts as zero; other counts pass through, so 1 gives 0 and 3
-                // gives 3.
-                tagNumber = result.Result.Count == 1 ? 0 : result.Result.Count;
+                tagNumber = result.Result.Count;
             }
 
             // A failed fetch always reports 0.
