@@ -41,10 +41,10 @@ namespace TELTATRA.Source.Opc.AppServer.Services
 
         public bool CultureCodeUpdated(string cultureCode)
         {
-            // The culture is saved first, and the new CultureInfo throws on an unknown code, so a
-            // bad code can still reach storage while the live resources stay unchanged.
-            CultureManagerProgramData.SaveCultureToProgramData(cultureCode);
+            // The new CultureInfo throws on an unknown code before the culture is saved, so a bad
+            // code reaches neither storage nor the live resources.
             var culture = new System.Globalization.CultureInfo(cultureCode);
+            CultureManagerProgramData.SaveCultureToProgramData(cultureCode);
             global::TELTATRA.BusinessCore.Resources.StringResources.Culture = culture;
             OpcStringResources.Culture = culture;
             return true;
