@@ -140,6 +140,7 @@ namespace TELTATRA.Tests.OpcDatabase
             await SavedItem(sourceId, "On", AlarmType.BooleanOn, (AlarmDetailsType.OnHoldState, true), (AlarmDetailsType.OffHoldState, true));
             await SavedItem(sourceId, "Off", AlarmType.BooleanOff, (AlarmDetailsType.OnHoldState, true), (AlarmDetailsType.OffHoldState, true));
             await SavedItem(sourceId, "OnDisabled", AlarmType.BooleanOn, (AlarmDetailsType.OnHoldState, false));
+            await SavedItem(sourceId, "OffDisabled", AlarmType.BooleanOff, (AlarmDetailsType.OffHoldState, false));
             await SavedItem(StoredSource("Other"), "Elsewhere", AlarmType.Analog, (AlarmDetailsType.HiLevel, true));
 
             var views = (await ItemAlarmLightViewCollection.SearchAsync(sourceId, since)).Result.ToDictionary(v => v.Name, v => v.Alarms.Select(a => a.Type).OrderBy(t => t).ToArray());

@@ -27,14 +27,16 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.ItemAlarmLight
             foreach (var queryGroup in queryGroups)
             {
                 // For a BooleanOn item the on-hold row supplies the item fields, because its alarm
-                // is the one reported; other items take any row, since item columns repeat on each
-                // row.
+                // is the one reported, and for a BooleanOff item the off-hold row; other items take
+                // any row, since item columns repeat on each row.
                 QueryResult first = queryGroup.Key.ItemType == AlarmType.BooleanOn
                                         ? queryGroup.FirstOrDefault(i => i.AlarmType == AlarmDetailsType.OnHoldState)
-                                        : queryGroup.First();
+                                        : queryGroup.Key.ItemType == AlarmType.BooleanOff
+                                            ? queryGroup.FirstOrDefault(i => i.AlarmType == AlarmDetailsType.OffHoldState)
+                                            : queryGroup.First();
 
-                // A BooleanOn item with no on-hold row is logged and skipped, so the result can
-                // hold fewer items than the query.
+                // A boolean item with no row of its hold state is logged and skipped, so the result
+                // can hold fewer items than the query.
                 if (first == null)
                 {
                     Logger.Log(LogType.Error, 0, $"Error fetching boolean alarm details for item with id {queryGroup.Key.Id}");
@@ -73,8 +75,7 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.ItemAlarmLight
 
                     case AlarmType.BooleanOff:
                         {
-                            // First throws if a BooleanOff item has no off-hold row; unlike
-                            // BooleanOn this case is not logged and skipped.
+                            // As for BooleanOn, first is this same off-hold row.
                             QueryResult alarm = queryGroup.First(i => i.AlarmType == AlarmDetailsType.OffHoldState);
                             alarms.Add(new AlarmLightDto { Id = alarm.AlarmId.Value, Type = AlarmDetailsType.OffHoldState, Operator = alarm.Operator, AlarmConditionValue = alarm.AlarmConditionValue });
                         }
