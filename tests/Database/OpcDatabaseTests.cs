@@ -14,6 +14,7 @@ using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.DataAccess.EF;
 using TELTATRA.Source.Opc.DataAccess.EF.Entities;
+using TELTATRA.Source.Opc.DataAccess.EF.ItemToLabel;
 using TELTATRA.Source.Opc.DataAccess.EF.Migrations;
 using TELTATRA.Source.Opc.DataAccess.EF.Source;
 using Xunit;
@@ -148,6 +149,25 @@ namespace TELTATRA.Tests.OpcDatabase
             Assert.Equal(new[] { AlarmDetailsType.HiHiLevel, AlarmDetailsType.HiLevel }, views["Level"]);
             Assert.Equal(new[] { AlarmDetailsType.OnHoldState }, views["On"]);
             Assert.Equal(new[] { AlarmDetailsType.OffHoldState }, views["Off"]);
+        }
+
+        [Fact]
+        public async Task ItemLabelsOfASourceAreTheStoredOnesOnEachLoad()
+        {
+            var sourceId = StoredSource("Plant");
+            var itemId = (await SavedItem(sourceId, "Level", AlarmType.Analog)).Id;
+            var dal = new ItemToLabelEditCollectionDal();
+            using (var context = new OpcModel())
+            {
+                foreach (var labels in new[] { new[] { Guid.NewGuid() }, new[] { Guid.NewGuid() }, new Guid[0] })
+                {
+                    context.ItemToLabelEntities.RemoveRange(context.ItemToLabelEntities);
+                    context.ItemToLabelEntities.AddRange(labels.Select(label => new ItemToLabelEntity { Id = Guid.NewGuid(), ItemId = itemId, LabelId = label, CreatedDate = DateTime.Now, LastModifiedDate = DateTime.Now, Version = 1 }));
+                    context.SaveChanges();
+                    Assert.True(dal.LoadSourceItemLabels(sourceId).Succeeded);
+                    Assert.Equal(labels, dal.GetItemLabels(itemId).Cast<ItemToLabelEntity>().Select(l => l.LabelId));
+                }
+            }
         }
 
         [Fact]

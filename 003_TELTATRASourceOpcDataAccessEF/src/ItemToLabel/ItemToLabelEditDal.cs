@@ -37,12 +37,16 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.ItemToLabel
 										.Select(h => h.label)
 										.ToList();
 
-					// Items without labels get no entry. TryAdd leaves an id already cached
-					// unchanged on a later load.
+					// Items without labels get no entry, and lose the entry of an earlier load; the
+					// entries of labelled items are replaced.
+					var itemIds = context.ItemEntities.AsNoTracking().Where(item => item.ParentId == sourceId).Select(item => item.Id).ToList();
+					foreach (var itemId in itemIds.Except(labels.Select(l => l.ItemId)))
+						ItemLabels.TryRemove(itemId, out _);
+
 					foreach (var labelGroup in labels.GroupBy(l => l.ItemId))
 					{
 						// Group the labels for each item into their own object array.
-						ItemLabels.TryAdd(labelGroup.Key, labelGroup.Cast<Object>().ToArray());
+						ItemLabels[labelGroup.Key] = labelGroup.Cast<Object>().ToArray();
 					}
 
 					return new GenericResult(true);
