@@ -1,5 +1,7 @@
 using System;
 using System.Data.Entity;
+using System.Data.Entity.Migrations;
+using System.Data.Entity.Migrations.Infrastructure;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -14,6 +16,7 @@ using TELTATRA.Source.Opc.Business.Items;
 using TELTATRA.Source.Opc.Business.Sources;
 using TELTATRA.Source.Opc.DataAccess.EF;
 using TELTATRA.Source.Opc.DataAccess.EF.Entities;
+using TELTATRA.Source.Opc.DataAccess.EF.ItemToLabel;
 using TELTATRA.Source.Opc.DataAccess.EF.Migrations;
 using TELTATRA.Source.Opc.DataAccess.EF.Source;
 using Xunit;
@@ -112,12 +115,16 @@ namespace TELTATRA.Tests.OpcDatabase
         [Fact]
         public async Task AddValueMatchAlarmGivesEachItemWithAlarmDetailsOneEnabledValueMatchNotZero()
         {
+            new DbMigrator(new Configuration()).Update("202202082310211_Initial");
             var sourceId = StoredSource("Plant");
             var level = await SavedItem(sourceId, "Level", AlarmType.Analog, (AlarmDetailsType.HiLevel, true));
             var matched = await SavedItem(sourceId, "Matched", AlarmType.ValueMatch, (AlarmDetailsType.Value_Match, false));
             var bare = await SavedItem(sourceId, "Bare", AlarmType.Analog);
 
-            new AddValueMatchAlarm().Up();
+            // Its script holds the new rows and writes nothing; the migration itself adds them.
+            var script = new MigratorScriptingDecorator(new DbMigrator(new Configuration())).ScriptUpdate(null, null);
+            Assert.Equal((true, 2), (script.Contains("INSERT INTO AlarmDetailsEntities"), Counts()[2]));
+            new DbMigrator(new Configuration()).Update();
 
             foreach (var item in new[] { level, matched, bare })
             {
@@ -140,6 +147,7 @@ namespace TELTATRA.Tests.OpcDatabase
             await SavedItem(sourceId, "On", AlarmType.BooleanOn, (AlarmDetailsType.OnHoldState, true), (AlarmDetailsType.OffHoldState, true));
             await SavedItem(sourceId, "Off", AlarmType.BooleanOff, (AlarmDetailsType.OnHoldState, true), (AlarmDetailsType.OffHoldState, true));
             await SavedItem(sourceId, "OnDisabled", AlarmType.BooleanOn, (AlarmDetailsType.OnHoldState, false));
+            await SavedItem(sourceId, "OffDisabled", AlarmType.BooleanOff, (AlarmDetailsType.OffHoldState, false));
             await SavedItem(StoredSource("Other"), "Elsewhere", AlarmType.Analog, (AlarmDetailsType.HiLevel, true));
 
             var views = (await ItemAlarmLightViewCollection.SearchAsync(sourceId, since)).Result.ToDictionary(v => v.Name, v => v.Alarms.Select(a => a.Type).OrderBy(t => t).ToArray());
@@ -147,6 +155,25 @@ namespace TELTATRA.Tests.OpcDatabase
             Assert.Equal(new[] { AlarmDetailsType.HiHiLevel, AlarmDetailsType.HiLevel }, views["Level"]);
             Assert.Equal(new[] { AlarmDetailsType.OnHoldState }, views["On"]);
             Assert.Equal(new[] { AlarmDetailsType.OffHoldState }, views["Off"]);
+        }
+
+        [Fact]
+        public async Task ItemLabelsOfASourceAreTheStoredOnesOnEachLoad()
+        {
+            var sourceId = StoredSource("Plant");
+            var itemId = (await SavedItem(sourceId, "Level", AlarmType.Analog)).Id;
+            var dal = new ItemToLabelEditCollectionDal();
+            using (var context = new OpcModel())
+            {
+                foreach (var labels in new[] { new[] { Guid.NewGuid() }, new[] { Guid.NewGuid() }, new Guid[0] })
+                {
+                    context.ItemToLabelEntities.RemoveRange(context.ItemToLabelEntities);
+                    context.ItemToLabelEntities.AddRange(labels.Select(label => new ItemToLabelEntity { Id = Guid.NewGuid(), ItemId = itemId, LabelId = label, CreatedDate = DateTime.Now, LastModifiedDate = DateTime.Now, Version = 1 }));
+                    context.SaveChanges();
+                    Assert.True(dal.LoadSourceItemLabels(sourceId).Succeeded);
+                    Assert.Equal(labels, dal.GetItemLabels(itemId).Cast<ItemToLabelEntity>().Select(l => l.LabelId));
+                }
+            }
         }
 
         [Fact]
@@ -168,11 +195,11 @@ namespace TELTATRA.Tests.OpcDatabase
         }
 
         [Fact]
-        public async Task SourceInfoCountsTheStoredSourcesOneAsZeroAndAFailedFetchAsZero()
+        public async Task SourceInfoCountsTheStoredSourcesAndAFailedFetchAsZero()
         {
             var service = new SourceInfoProviderService();
             StoredSource("A");
-            Assert.Equal((true, 0), await Answer(service));
+            Assert.Equal((true, 1), await Answer(service));
             StoredSource("B");
             StoredSource("C");
             Assert.Equal((true, 3), await Answer(service));
