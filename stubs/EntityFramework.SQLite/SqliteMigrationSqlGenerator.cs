@@ -15,7 +15,7 @@ namespace EntityFramework.SQLite
 {
     /// <summary>
     /// SQL of the migration operations that code migrations and automatic migrations produce: tables, columns (added,
-    /// dropped, renamed, changed), indexes, foreign keys of new tables, the history rows and a migration's own SQL. Schemas ("dbo.") are dropped, as SQLite has none;
+    /// dropped, renamed, changed), indexes, foreign keys of new tables, and the history rows. Schemas ("dbo.") are dropped, as SQLite has none;
     /// index names get their table's name in front, as SQLite's are per database.
     /// </summary>
     internal sealed class SqliteMigrationSqlGenerator : MigrationSqlGenerator
@@ -75,8 +75,6 @@ namespace EntityFramework.SQLite
                     return new[] { $"DROP INDEX {IndexName(index.Table, index.Name)}" };
                 case HistoryOperation history:
                     return history.CommandTrees.Select(History).ToList();
-                case SqlOperation sql:
-                    return new[] { sql.Sql };
                 default:
                     throw new NotSupportedException($"The SQLite database cannot carry out {operation.GetType().Name}.");
             }

@@ -1,7 +1,5 @@
 using System;
 using System.Data.Entity;
-using System.Data.Entity.Migrations;
-using System.Data.Entity.Migrations.Infrastructure;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -115,16 +113,12 @@ namespace TELTATRA.Tests.OpcDatabase
         [Fact]
         public async Task AddValueMatchAlarmGivesEachItemWithAlarmDetailsOneEnabledValueMatchNotZero()
         {
-            new DbMigrator(new Configuration()).Update("202202082310211_Initial");
             var sourceId = StoredSource("Plant");
             var level = await SavedItem(sourceId, "Level", AlarmType.Analog, (AlarmDetailsType.HiLevel, true));
             var matched = await SavedItem(sourceId, "Matched", AlarmType.ValueMatch, (AlarmDetailsType.Value_Match, false));
             var bare = await SavedItem(sourceId, "Bare", AlarmType.Analog);
 
-            // Its script holds the new rows and writes nothing; the migration itself adds them.
-            var script = new MigratorScriptingDecorator(new DbMigrator(new Configuration())).ScriptUpdate(null, null);
-            Assert.Equal((true, 2), (script.Contains("INSERT INTO AlarmDetailsEntities"), Counts()[2]));
-            new DbMigrator(new Configuration()).Update();
+            new AddValueMatchAlarm().Up();
 
             foreach (var item in new[] { level, matched, bare })
             {

@@ -1,31 +1,62 @@
 namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
 {
+    using EF.Entities;
+    using System;
     using System.CodeDom.Compiler;
     using System.Data.Entity.Migrations;
     using System.Data.Entity.Migrations.Infrastructure;
+    using System.Linq;
+    using TELTATRA.Source.Opc.Business.Enumerations;
 
     [GeneratedCode("EntityFramework.Migrations", "6.4.4")]
     public sealed class AddValueMatchAlarm : DbMigration, IMigrationMetadata
     {
         public override void Up()
         {
-            // Each item with alarm details but no value-match condition (Type 1, Value_Match) gets
-            // an enabled one that alarms on a value other than 0 (Operator 1, NotEqual).
-            Sql(@"INSERT INTO AlarmDetailsEntities
-                      (Type, Id, EnableAlarm, AlarmConditionValue, Operator, EnableAckSync, EnableValueSubstitution,
-                       AckSyncReadAckedValue, AckSyncWriteAckedValue, ParentId, CreatedDate, LastModifiedDate, Version,
-                       ActiveDescription, InactiveDescription, AckSyncReadItemId, AckSyncWriteItemId, ValueSubstitutionItemId, Severity)
-                  SELECT 1, randomblob(16), 1, '0', 1, 0, 0,
-                         '1', '1', ParentId, datetime('now', 'localtime'), datetime('now', 'localtime'), 1,
-                         '', '', '', '', '', 500
-                  FROM AlarmDetailsEntities
-                  GROUP BY ParentId
-                  HAVING SUM(Type = 1) = 0");
+            using var context = new OpcModel();
+            var parentIds = context.AlarmDetailsEntities
+                                   .GroupBy(x => x.ParentId);
+
+            foreach (var group in parentIds)
+            {
+                if (group.Any(x => x.Type == AlarmDetailsType.Value_Match))
+                    continue;
+
+                context.AlarmDetailsEntities.Add(new AlarmDetailsEntity()
+                {
+                    Type                     = AlarmDetailsType.Value_Match,
+                    Id                       = Guid.NewGuid(),
+                    EnableAlarm              = true,
+                    AlarmConditionValue      = "0",
+                    Operator                 = ComparisionOperator.NotEqual,
+                    EnableAckSync            = false,
+                    EnableValueSubstitution  = false,
+                    AckSyncReadAckedValue    = "1",
+                    AckSyncWriteAckedValue   = "1",
+                    ParentId                 = group.Key,
+                    CreatedDate              = DateTime.Now,
+                    LastModifiedDate         = DateTime.Now,
+                    Version                  = 1,
+                    ActiveDescription        = string.Empty,
+                    InactiveDescription      = string.Empty,
+                    AckSyncReadItemId        = string.Empty,
+                    AckSyncWriteItemId       = string.Empty,
+                    ValueSubstitutionItemId  = string.Empty,
+                    Severity                 = 500
+                });
+            }
+
+            context.SaveChanges();
         }
 
         public override void Down()
         {
-            Sql("DELETE FROM AlarmDetailsEntities WHERE Type = 1");
+            using var context = new OpcModel();
+            var valueMatchConditions = context.AlarmDetailsEntities
+                                              .Where(x => x.Type == AlarmDetailsType.Value_Match);
+
+            context.AlarmDetailsEntities.RemoveRange(valueMatchConditions);
+            context.SaveChanges();
         }
 
         string IMigrationMetadata.Id
