@@ -46,6 +46,9 @@ namespace TELTATRA.Patcher.Helpers
                     {
                         Logger.WriteLogEntry("Uninstaller attempting 5.22.11.0 uninstall");
                         var r = service.InvokeMethod("Uninstall", null);
+                        // The method returns the installer's code: 0 is success, any other code a failure.
+                        if (r != null && Convert.ToUInt32(r) != 0)
+                            throw new InvalidOperationException($"The uninstall of {programName} failed with code {r}.");
                         // Stops after the first product whose WMI path carries the version; any
                         // other match is tried in turn.
                         if (r != null && service.Path.RelativePath.Contains("5.22.11.0"))
