@@ -71,6 +71,8 @@ namespace TELTATRA.Source.Opc.Runtime
         protected override void OnServicesStopped()
         {
             Managers.SourceManager.Singleton.Stop().GetAwaiter().GetResult();
+            // The closed hosts are dropped; a restart opens and lists new ones.
+            _allServiceHosts.Clear();
             base.OnServicesStopped();
         }
 
