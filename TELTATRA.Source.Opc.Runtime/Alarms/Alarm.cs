@@ -861,8 +861,8 @@ internal class Alarm : IAlarm, ISupportAlarmRequest, IDisposable
             return CompareIntValue(serverIntValue, configIntValue);
 
         if (double.TryParse(serverValueString, out var serverValue) &&
-            double.TryParse(configValue, out var configValue1))
-            return CompareDoubleValue(serverValue, configValue1);
+            double.TryParse(configValue, out var configDoubleValue))
+            return CompareDoubleValue(serverValue, configDoubleValue);
 
         return string.CompareOrdinal(serverValueString, configValue);
     }
