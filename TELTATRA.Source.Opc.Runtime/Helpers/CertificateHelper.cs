@@ -240,10 +240,10 @@ namespace TELTATRA.Source.Opc.Runtime.Helpers
 
         private string GetRejectedStorePath()
         {
-            var trustedStorePath = ((UAClientServerEngineParameters)EasyUAClient.SharedParameters.EngineParameters).ApplicationParameters.ApplicationManifest.RejectedStorePath;
-            if (!string.IsNullOrEmpty(trustedStorePath))
+            var rejectedStorePath = ((UAClientServerEngineParameters)EasyUAClient.SharedParameters.EngineParameters).ApplicationParameters.ApplicationManifest.RejectedStorePath;
+            if (!string.IsNullOrEmpty(rejectedStorePath))
             {
-                return trustedStorePath;
+                return rejectedStorePath;
             }
             Logger.Log(LogType.WARNING, LoggingCategory.GENERAL, "Error trying to retrieve store path. Falling back to the well known store path %CommonApplicationData%\\TELTATRA Software\\CertificateStores\\RejectedCertificates");
             return "%CommonApplicationData%\\TELTATRA Software\\CertificateStores\\RejectedCertificates";
