@@ -151,7 +151,7 @@ namespace TELTATRA.Source.Opc.Runtime.Alarms
 			return alarmEventClone.CreateReportAlarmItem(index);
 		}
 
-		public async Task<GenericResult<AlarmEvent>> TryGetCopyOfMatchingAlarmEvent(AlarmState alarmState, System.Int32 severity, List<Guid> labelIds)
+		public async Task<GenericResult<AlarmEvent>> TryGetCopyOfMatchingAlarmEvent(AlarmState alarmState, int severity, List<Guid> labelIds)
 		{
 			// The result defaults to failed, so idle or non-matching alarms return failed.
 			var result = new GenericResult<AlarmEvent>(false, string.Empty);
