@@ -103,9 +103,9 @@ namespace TELTATRA.Source.Opc.Runtime.Helpers
         {
             var listOfStores = new List<string>
             {
-                "%CommonApplicationData%\\TELTATRA Software\\CertificateStores\\UA Applications", //DEFAULT_TRUSTED_STORE_PATH
-                "%CommonApplicationData%\\TELTATRA Software\\CertificateStores\\MachineDefault", //DEFAULT_STORE_PATH
-                "%CommonApplicationData%\\TELTATRA Software\\CertificateStores\\RejectedCertificates", //DEFAULT_REJECTED_STORE_PATH
+                CertStoreConstants.Win911ApplicationCertsDefaultStorePath, //DEFAULT_TRUSTED_STORE_PATH
+                CertStoreConstants.Win911MachineCertsDefaultStorePath, //DEFAULT_STORE_PATH
+                CertStoreConstants.Win911RejectedCertDefaultStorePath, //DEFAULT_REJECTED_STORE_PATH
             };
 
             // Move the trusted store from the manifest to the front (if not default)
@@ -235,7 +235,7 @@ namespace TELTATRA.Source.Opc.Runtime.Helpers
                 return trustedStorePath;
             }
             Logger.Log(LogType.WARNING, LoggingCategory.GENERAL, "Error trying to retrieve store path. Falling back to the well known store path %CommonApplicationData%\\TELTATRA Software\\CertificateStores\\UA Applications");
-            return "%CommonApplicationData%\\TELTATRA Software\\CertificateStores\\UA Applications";
+            return CertStoreConstants.Win911ApplicationCertsDefaultStorePath;
         }
 
         private string GetRejectedStorePath()
@@ -246,7 +246,7 @@ namespace TELTATRA.Source.Opc.Runtime.Helpers
                 return rejectedStorePath;
             }
             Logger.Log(LogType.WARNING, LoggingCategory.GENERAL, "Error trying to retrieve store path. Falling back to the well known store path %CommonApplicationData%\\TELTATRA Software\\CertificateStores\\RejectedCertificates");
-            return "%CommonApplicationData%\\TELTATRA Software\\CertificateStores\\RejectedCertificates";
+            return CertStoreConstants.Win911RejectedCertDefaultStorePath;
         }
 
         /// <summary>
