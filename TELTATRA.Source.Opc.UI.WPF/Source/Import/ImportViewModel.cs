@@ -701,7 +701,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
 
                 var alarmImports = new List<Task<List<AlarmImport>>>();
 
-                var worksheet = workbook.Worksheets.FirstOrDefault(w => (string)w.Name == Resources.OpcStringResources.Label_Boolean);
+                var worksheet = workbook.Worksheets.FirstOrDefault(w => w.Name == Resources.OpcStringResources.Label_Boolean);
                 if (worksheet != null)
                 {
                     // The Boolean row parser reads columns 0 to 18, so exactly 19 used columns are
@@ -717,7 +717,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                     }
                 } 
 
-                worksheet = workbook.Worksheets.FirstOrDefault(w => (string)w.Name == Resources.OpcStringResources.Label_ValueMatch);
+                worksheet = workbook.Worksheets.FirstOrDefault(w => w.Name == Resources.OpcStringResources.Label_ValueMatch);
                 if (worksheet != null)
                 {
                     // The value-match row parser reads columns 0 to 17, so the sheet must be
@@ -732,7 +732,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                     }
                 }
 
-                worksheet = workbook.Worksheets.FirstOrDefault(w => (string)w.Name == Resources.OpcStringResources.Label_Level);
+                worksheet = workbook.Worksheets.FirstOrDefault(w => w.Name == Resources.OpcStringResources.Label_Level);
                 if (worksheet != null)
                 {
                     // The level row parser reads columns 0 to 28, four bands of five columns after
@@ -747,7 +747,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                     }
                 }
 
-                worksheet = workbook.Worksheets.FirstOrDefault(w => (string)w.Name == Resources.OpcStringResources.Label_NoAlarm);
+                worksheet = workbook.Worksheets.FirstOrDefault(w => w.Name == Resources.OpcStringResources.Label_NoAlarm);
                 if (worksheet != null)
                 {
                     // The no-alarm row parser reads columns 0 to 6, so the sheet must be exactly 7
@@ -762,7 +762,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                     }
                 }
 
-                worksheet = workbook.Worksheets.FirstOrDefault(w => (string)w.Name == Business.Resources.OpcStringResources.Label_Watchdog);
+                worksheet = workbook.Worksheets.FirstOrDefault(w => w.Name == Business.Resources.OpcStringResources.Label_Watchdog);
                 if (worksheet != null)
                 {
                     // The watchdog row parser reads columns 0 to 8, so the sheet must be exactly 9
@@ -1786,7 +1786,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                     newWatchdog.Description = thisAlarmImport.Description;
                     newWatchdog.ActiveDescription = thisAlarmImport.ActiveDescription;
                     newWatchdog.InactiveDescription = thisAlarmImport.InactiveDescription;
-                    newWatchdog.NotificationPolicyId = (thisAlarmImport.NotificationPolicy).Id;
+                    newWatchdog.NotificationPolicyId = thisAlarmImport.NotificationPolicy.Id;
                     newWatchdog.Severity = thisAlarmImport.Severity;
                     newWatchdog.Timeout = thisAlarmImport.Timeout;
                     foreach (var label in thisAlarmImport.Labels)

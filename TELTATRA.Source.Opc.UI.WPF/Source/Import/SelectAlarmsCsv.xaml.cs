@@ -41,8 +41,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
         /// </summary>
         private void MoveItemsRight(List<IImportItemView> moveItems)
         {
-            var dataContext = DataContext;
-            if (dataContext is ImportViewModel vm)
+            if (DataContext is ImportViewModel vm)
             {
                 vm.AvailableItems.RemoveRange(moveItems);
                 vm.SelectedAlarms.AddRange(moveItems.Select(a => vm.CreateAlarmForServerImport(a)));
