@@ -59,8 +59,8 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source
             if (item != null)
                 Model.Labels.Remove(item);
 
-            var label2 = Labels.FirstOrDefault(o => o.Id.Equals(label.Id)); 
-            Labels.Remove(label2);
+            var displayedLabel = Labels.FirstOrDefault(o => o.Id.Equals(label.Id)); 
+            Labels.Remove(displayedLabel);
         }
 
         /// <summary>

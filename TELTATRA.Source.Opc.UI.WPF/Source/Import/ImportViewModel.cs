@@ -928,8 +928,8 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                 AddImportIssue(row, string.Format(Resources.OpcStringResources.Message_ImportInvalidValue, "BitIndex"), worksheet.Name);
             }
 
-            var notPolName = worksheet.Cells[row, 4].GetValue().Value.RawValue;
-            alarmImport.NotificationPolicy = Helpers.SharedItemsProvider.NotificationPolicies.FirstOrDefault(n => n.Name.Equals(notPolName, StringComparison.InvariantCultureIgnoreCase));
+            var notificationPolicyName = worksheet.Cells[row, 4].GetValue().Value.RawValue;
+            alarmImport.NotificationPolicy = Helpers.SharedItemsProvider.NotificationPolicies.FirstOrDefault(n => n.Name.Equals(notificationPolicyName, StringComparison.InvariantCultureIgnoreCase));
 
             alarmImport.Units = worksheet.Cells[row, 5].GetValue().Value.RawValue;
             alarmImport.Description = worksheet.Cells[row, 6].GetValue().Value.RawValue;
@@ -995,7 +995,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                 alarmImport.BooleanAlarm.EnableValueSubstitution = true;
             }
 
-            ValidateExcelItem(alarmImport, row, worksheet, notPolName);
+            ValidateExcelItem(alarmImport, row, worksheet, notificationPolicyName);
             ValidateExcelBooleanAlarm(alarmImport, row, worksheet);
 
             return alarmImport;
@@ -1094,8 +1094,8 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
             };
             // The level layout puts the description before the units, the reverse of the other
             // sheets.
-            var notPolName = worksheet.Cells[row, 2].GetValue().Value.RawValue;
-            alarmImport.NotificationPolicy = Helpers.SharedItemsProvider.NotificationPolicies.FirstOrDefault(n => n.Name.Equals(notPolName, StringComparison.InvariantCultureIgnoreCase));
+            var notificationPolicyName = worksheet.Cells[row, 2].GetValue().Value.RawValue;
+            alarmImport.NotificationPolicy = Helpers.SharedItemsProvider.NotificationPolicies.FirstOrDefault(n => n.Name.Equals(notificationPolicyName, StringComparison.InvariantCultureIgnoreCase));
 
             alarmImport.Description = worksheet.Cells[row, 3].GetValue().Value.RawValue;
             alarmImport.Units = worksheet.Cells[row, 4].GetValue().Value.RawValue;
@@ -1230,7 +1230,7 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                 AddImportIssue(row, string.Format(Resources.OpcStringResources.Message_ImportInvalidValue, "Severity"), worksheet.Name);
             }
 
-            ValidateExcelItem(alarmImport, row, worksheet, notPolName);
+            ValidateExcelItem(alarmImport, row, worksheet, notificationPolicyName);
             ValidateExcelLevelAlarm(alarmImport, row, worksheet);
 
             return alarmImport;
@@ -1329,11 +1329,11 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
 
         }
 
-        private void ValidateExcelItem(AlarmImport alarmImport, int row, Telerik.Windows.Documents.Spreadsheet.Model.Worksheet worksheet, string notPolName)
+        private void ValidateExcelItem(AlarmImport alarmImport, int row, Telerik.Windows.Documents.Spreadsheet.Model.Worksheet worksheet, string notificationPolicyName)
         {
             if (alarmImport.NotificationPolicy == null)
             {
-                AddImportIssue(row, string.Format(Resources.OpcStringResources.Message_ImportNotificationPolicyNotFound, notPolName), worksheet.Name);
+                AddImportIssue(row, string.Format(Resources.OpcStringResources.Message_ImportNotificationPolicyNotFound, notificationPolicyName), worksheet.Name);
             }
 
             if (string.IsNullOrEmpty(alarmImport.ItemId))

@@ -215,10 +215,10 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Import
                         };
                         // Only item labels exist for report-only entries; an item without labels
                         // aggregates to null and is skipped.
-                        var labelsB = row.Field<string>("Labels");
-                        if (!string.IsNullOrWhiteSpace(labelsB))
+                        var itemLabels = row.Field<string>("Labels");
+                        if (!string.IsNullOrWhiteSpace(itemLabels))
                         {
-                            var labelCollection = labelsB.Split(',');
+                            var labelCollection = itemLabels.Split(',');
                             var labels = SharedItemsProvider.Labels.Where(l =>
                                 labelCollection.Contains(l.Id.ToString().ToUpperInvariant()));
                             a.Labels.AddRange(labels);

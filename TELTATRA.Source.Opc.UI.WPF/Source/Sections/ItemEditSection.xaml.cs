@@ -144,11 +144,11 @@ namespace TELTATRA.Source.Opc.UI.WPF.Source.Sections
                 ItemEditViewModel vm = e.Row?.DataContext as ItemEditViewModel;
                 if (vm != null)
                 {
-                    SourceEditVm vm1 = DataContext as SourceEditVm;
+                    SourceEditVm sourceVm = DataContext as SourceEditVm;
 
-                    if (vm1 != null && !vm.Model.AreAlarmDetailsLoaded)
+                    if (sourceVm != null && !vm.Model.AreAlarmDetailsLoaded)
                     {
-                        await vm1.LoadAlarmDetails(vm);
+                        await sourceVm.LoadAlarmDetails(vm);
                     }
                 }
             }
