@@ -232,9 +232,9 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
             var labelIds = classes == null ? new List<Guid>() : classes.ToList();
             // Takes a snapshot of the keys. Each key is looked up again, so a source removed in
             // the meantime is skipped. Sources are queried one after another.
-            foreach (var source in _sources.Keys.ToList())
+            foreach (var sourceId in _sources.Keys.ToList())
             {
-                var sourceConnection = FindSource(source);
+                var sourceConnection = FindSource(sourceId);
                 if (sourceConnection != null)
                 {
                     alarms.AddRange(await sourceConnection.RequestAlarms(state, severity, labelIds));
@@ -368,14 +368,14 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
             // call.
             var dataProviderGroups = dataProviders.GroupBy(x => x.SourceId);
 
-            foreach (var dataProviders2 in dataProviderGroups)
+            foreach (var dataProviderGroup in dataProviderGroups)
             {
-                var isSourceFound = FindSource(dataProviders2.Key);
+                var source = FindSource(dataProviderGroup.Key);
                 // The source went away after the providers were built, so each of its keys gets a
                 // not-found error item.
-                if (isSourceFound == null)
+                if (source == null)
                 {
-                    foreach (var dataProviderItem in dataProviders2)
+                    foreach (var dataProviderItem in dataProviderGroup)
                     {
                         dataItems.Add(ErrorReportItemGenerator.DataItemNotFound(dataProviderItem.ReportItemKey));
                     }
@@ -383,7 +383,7 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
                     continue;
                 }
 
-                foreach (var dataItem in isSourceFound.GetReportDataItems(dataProviders2))
+                foreach (var dataItem in source.GetReportDataItems(dataProviderGroup))
                 {
                     dataItems.Add(dataItem);
                 }
@@ -457,8 +457,8 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
             using (await _lock.LockAsync())
             {
                 // The log is suppressed because a missing Id is the normal case here.
-                var isSourceFound = FindSource(configuration.Id, true);
-                if (isSourceFound != null)
+                var existingSource = FindSource(configuration.Id, true);
+                if (existingSource != null)
                 {
                     return true;
                 }
@@ -710,9 +710,9 @@ namespace TELTATRA.Source.Opc.Runtime.Managers
         /// </summary>
         public ISourceConnection? FindSource(Guid sourceId, bool suppressLog = false)
         {
-            if (_sources.TryGetValue(sourceId, out var isFound))
+            if (_sources.TryGetValue(sourceId, out var source))
             {
-                return isFound;
+                return source;
             }
 
             if (!suppressLog)
