@@ -411,10 +411,10 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
         {
             // With an empty list, nothing is queried.
             if(alarmRequestSupportedObjects.Count == 0) return;
-            const int threshH = 1000;
+            const int parallelThreshold = 1000;
             // Below 1000 objects the queries run one after another. At 1000 or more they run in
             // parallel: 999 runs sequentially, 1000 runs in parallel.
-            if (alarmRequestSupportedObjects.Count < threshH)
+            if (alarmRequestSupportedObjects.Count < parallelThreshold)
             {
                 await ProcessWithRegularForeach(alarmState, severity, labels, alarmRequestSupportedObjects, matchingAlarmEvents);
             }
@@ -889,7 +889,7 @@ namespace TELTATRA.Source.Opc.Runtime.SourceConnection
                 {
                     foreach (var alarm in alarms)
                     {
-                        Alarms.AddOrUpdate(alarm.BusinessObjectId, alarm, (guid, alarm1) => alarm); 
+                        Alarms.AddOrUpdate(alarm.BusinessObjectId, alarm, (guid, oldAlarm) => alarm); 
                         alarmItemInfo.AssociatedAlarmIds.Add(alarm.BusinessObjectId);
                     }
                 }
