@@ -201,8 +201,8 @@ namespace TELTATRA.Source.Opc.Runtime
         {
             try
             {
-                var upRequest = await DeserializeData<FetchRequest>(request, false);
-                var result = await Fetch(upRequest);
+                var fetchRequest = await DeserializeData<FetchRequest>(request, false);
+                var result = await Fetch(fetchRequest);
                 return await SerializeData(result, false, null);
             }
             catch (Exception ex)
