@@ -382,7 +382,7 @@ namespace TELTATRA.Source.Opc.Runtime.OpcUaClient
             var map = GetAlarmMap((string)e.Arguments.NodeDescriptor.NodeId);
             if (map == null || map.AlarmIds.Count < 1)
             {
-                Logger.Log(LogType.ProcessParameter, 0, $"{{0}}: Ignoring un-monitored Data with NodeId: {{1}}.",
+                Logger.Log(LogType.ProcessParameter, 0, "{0}: Ignoring un-monitored Data with NodeId: {1}.",
                     AppName, e.Arguments.NodeDescriptor.NodeId);
                 return;
             }
