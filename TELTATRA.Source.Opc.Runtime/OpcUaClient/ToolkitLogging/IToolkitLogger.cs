@@ -20,6 +20,6 @@ namespace TELTATRA.Source.Opc.Runtime.OpcUaClient.ToolkitLogging
         /// clientType labels which client produced the entry, since both client kinds report
         /// through this one method.
         /// </summary>
-        void LogClientLogInformation(object sender, LogEntryEventArgs o, string clientType);
+        void LogClientLogInformation(object sender, LogEntryEventArgs arg, string clientType);
     }
 }
