@@ -14,10 +14,10 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.Migrations
         public override void Up()
         {
             using var context = new OpcModel();
-            var parentIds = context.AlarmDetailsEntities
-                                   .GroupBy(x => x.ParentId);
+            var detailsByParent = context.AlarmDetailsEntities
+                                         .GroupBy(x => x.ParentId);
 
-            foreach (var group in parentIds)
+            foreach (var group in detailsByParent)
             {
                 if (group.Any(x => x.Type == AlarmDetailsType.Value_Match))
                     continue;
