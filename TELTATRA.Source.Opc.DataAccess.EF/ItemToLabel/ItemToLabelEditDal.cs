@@ -33,8 +33,8 @@ namespace TELTATRA.Source.Opc.DataAccess.EF.ItemToLabel
 					// One join query fetches labels only for items whose ParentId is this source.
 					var labels = context.ItemEntities.AsNoTracking()
 						.Join(context.ItemToLabelEntities.AsNoTracking(), item => item.Id, label => label.ItemId, (item, label) => new { item, label })
-										.Where(h => h.item.ParentId == sourceId)
-										.Select(h => h.label)
+										.Where(pair => pair.item.ParentId == sourceId)
+										.Select(pair => pair.label)
 										.ToList();
 
 					// Items without labels get no entry, and lose the entry of an earlier load; the
