@@ -79,8 +79,8 @@ namespace TELTATRA.Patcher.Helpers
 
                         // Uses the built-in Administrators SID. GetAuthorizationGroups includes
                         // nested and transitive groups, so indirect membership also passes.
-                        var groupPrincipal = principal.GetAuthorizationGroups().Any(gp => gp.Sid == adminsGroupSid);
-                        if (!groupPrincipal)
+                        var isInAdminsGroup = principal.GetAuthorizationGroups().Any(gp => gp.Sid == adminsGroupSid);
+                        if (!isInAdminsGroup)
                         {
                             Logger.WriteLogEntry("User name failed Admin Level1 check");
                             return false;
@@ -123,9 +123,9 @@ namespace TELTATRA.Patcher.Helpers
 
                         var adminsGroupSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
 
-                        var groupPrincipal = principal.GetAuthorizationGroups().Any(gp => gp.Sid == adminsGroupSid);
+                        var isInAdminsGroup = principal.GetAuthorizationGroups().Any(gp => gp.Sid == adminsGroupSid);
 
-                        if (!groupPrincipal)
+                        if (!isInAdminsGroup)
                         {
                             Logger.WriteLogEntry("User name failed Admin Level2 check");
                             return false;
@@ -223,9 +223,9 @@ namespace TELTATRA.Patcher.Helpers
 
                         var adminsGroupSid = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
 
-                        var groupPrincipal = principal.GetAuthorizationGroups().Any(gp => gp.Sid == adminsGroupSid);
+                        var isInAdminsGroup = principal.GetAuthorizationGroups().Any(gp => gp.Sid == adminsGroupSid);
 
-                        if (!groupPrincipal)
+                        if (!isInAdminsGroup)
                         {
                             Logger.WriteLogEntry("User name failed Admin Level4 check");
                             return false;
