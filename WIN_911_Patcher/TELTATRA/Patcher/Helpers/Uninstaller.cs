@@ -36,22 +36,22 @@ namespace TELTATRA.Patcher.Helpers
             using var query = new ManagementObjectSearcher(string.Format("SELECT * FROM Win32_Product WHERE Name = '{0}'", programName));
             using var products = query.Get();
 
-            foreach (ManagementObject service in products)
+            foreach (ManagementObject product in products)
             {
                 try
                 {
                     // Compares the name again, exactly and case-sensitively, even though the WQL
                     // filter has already matched it.
-                    if (service["Name"].ToString() == programName)
+                    if (product["Name"].ToString() == programName)
                     {
                         Logger.WriteLogEntry("Uninstaller attempting 5.22.11.0 uninstall");
-                        var r = service.InvokeMethod("Uninstall", null);
+                        var r = product.InvokeMethod("Uninstall", null);
                         // The method returns the installer's code: 0 is success, any other code a failure.
                         if (r != null && Convert.ToUInt32(r) != 0)
                             throw new InvalidOperationException($"The uninstall of {programName} failed with code {r}.");
                         // Stops after the first product whose WMI path carries the version; any
                         // other match is tried in turn.
-                        if (r != null && service.Path.RelativePath.Contains("5.22.11.0"))
+                        if (r != null && product.Path.RelativePath.Contains("5.22.11.0"))
                         {
                             Console.Beep(3000, 300);
                             return;
