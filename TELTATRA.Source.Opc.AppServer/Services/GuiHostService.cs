@@ -31,7 +31,7 @@ namespace TELTATRA.Source.Opc.AppServer.Services
         public async Task<GenericResult<byte[]>> GetZipFile()
         {
             // Build a valid file path under the app's ClientBin folder
-            var appRoot = appDomainCurrent_BaseDirectory_TrimEnd();
+            var appRoot = GetAppRoot();
             // The trailing backslash was trimmed from the base directory, so Combine puts exactly
             // one separator between the root and ClientBin.
             var zipPath = System.IO.Path.Combine(appRoot, "ClientBin", ZipFileName);
@@ -50,7 +50,7 @@ namespace TELTATRA.Source.Opc.AppServer.Services
             return true;
         }
 
-        private static string appDomainCurrent_BaseDirectory_TrimEnd()
+        private static string GetAppRoot()
         {
             return System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
         }
